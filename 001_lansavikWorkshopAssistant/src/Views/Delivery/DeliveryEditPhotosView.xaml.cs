@@ -1,0 +1,24 @@
+using lansavik.WorkshopAssistant.ViewModels.Delivery;
+using PanCardView;
+using PanCardView.Controls;
+using PanCardView.Processors;
+using PanCardView.Resources;
+using Xamarin.CommunityToolkit;
+using Xamarin.CommunityToolkit.Extensions;
+using Xamarin.CommunityToolkit.UI.Views.Options;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace lansavik.WorkshopAssistant.Views.Delivery
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DeliveryEditPhotosView : BaseView
+    {
+        public DeliveryEditPhotosView()
+        {
+            // InitializeComponent builds the XAML tree, including the DeliveryEditPhotosViewModel
+            // set as BindingContext, so bindings and controls exist only after this call.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace lansavik.WorkshopAssistant.Views.JobAssistant
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class AssignAdvancedSearchEntryView : BaseView
+    {
+        public AssignAdvancedSearchEntryView()
+        {
+            InitializeComponent();
+        }
+    }
+}

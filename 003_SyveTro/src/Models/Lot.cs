@@ -1,0 +1,12 @@
+namespace SyveTro.Models
+{
+	public class Lot
+	{
+		/// <summary>
+		/// Lot identifier; scoped to its contract through ContractID.
+		/// </summary>
+		public int ID { get; set; }
+		public int ContractID { get; set; }
+		public string Name { get; set; }
+	}
+}

@@ -1,0 +1,13 @@
+namespace SyveTro.Models
+{
+	public class Mark
+	{
+		/// <summary>
+		/// Mark identifier; scoped to its contract through ContractID.
+		/// </summary>
+		public int ID { get; set; }
+		public int ContractID { get; set; }
+		public string Name { get; set; }
+		public string Description { get; set; }
+	}
+}
