@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 
-using lansavik.WorkshopAssistant.Utilities;
 using lansavik.WorkshopAssistant.Database.Models;
 
 namespace lansavik.WorkshopAssistant.Helpers

@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 
-using lansavik.WorkshopAssistant.Utilities;
 using lansavik.WorkshopAssistant.Database.Models;
 
 namespace lansavik.WorkshopAssistant.Helpers
@@ -71,7 +70,7 @@ namespace lansavik.WorkshopAssistant.Helpers
             Field[,] afldFields = Field.Load<T>(astrFields);
 
             // Items initially unresolved
-            grdUnresolvedLayout = BuildGrid(3, afldFields.GetLength(1));
+            grdUnresolvedLayout = BuildGrid(3, afldFields.GetLength(1), false, false, true);
             grdUnresolvedLayout.Children.Add(BuildStaticLabel("---", strStyleUnresolved), 0, 0);
             grdUnresolvedLayout.Children.Add(BuildBoundLabel(nameof(LoadingItem.Barcode),strStyleUnresolved), 1, 0);
             grdUnresolvedLayout.Children.Add(BuildStaticLabel("Pending resolution...", strStyleUnresolved), 2, 0);
@@ -83,7 +82,7 @@ namespace lansavik.WorkshopAssistant.Helpers
 
 
             // Items where we have the resolved item data and can display it
-            grdResolvedLayout = BuildGrid(afldFields.GetLength(0), afldFields.GetLength(1));
+            grdResolvedLayout = BuildGrid(afldFields.GetLength(0), afldFields.GetLength(1), false, false, true);
 
             for (int intY = 0; intY < afldFields.GetLength(1); intY++)
                 for (int intX = 0; intX < afldFields.GetLength(0); intX++)
@@ -92,7 +91,7 @@ namespace lansavik.WorkshopAssistant.Helpers
 
 
             // Items where we resolved the barcode but with an error
-            grdFailedlLayout = BuildGrid(3, afldFields.GetLength(1));
+            grdFailedlLayout = BuildGrid(3, afldFields.GetLength(1), false, false, true);
             grdFailedlLayout.Children.Add(BuildStaticLabel("---", strStyleFailed), 0, 0);
             grdFailedlLayout.Children.Add(BuildBoundLabel(nameof(LoadingItem.Barcode), strStyleFailed), 1, 0);
             grdFailedlLayout.Children.Add(BuildBoundLabel(nameof(LoadingItem.ResolveError), strStyleFailed), 2, 0);

@@ -2,13 +2,11 @@ using System;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using Xamarin.Forms;
 using lansavik.WorkshopAssistant.Views;
 using lansavik.WorkshopAssistant.Helpers;
-using Existco.Licensing;
 using lansavik.WorkshopAssistant.Server;
-using lansavik.WorkshopAssistant.Services;
-using lansavik.WorkshopAssistant.Resources;
 using lansavik.WorkshopAssistant.Models;
 
 namespace lansavik.WorkshopAssistant.ViewModels
@@ -78,7 +76,7 @@ namespace lansavik.WorkshopAssistant.ViewModels
 			LoadingText = String.Empty;
 		}
 
-		protected void NotifyPropertyChanged(string strProperty)
+		protected void NotifyPropertyChanged([CallerMemberName] string strProperty = null)
 		{
 			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(strProperty));
 		}
@@ -100,7 +98,7 @@ namespace lansavik.WorkshopAssistant.ViewModels
 			return false;
 		}
 
-		protected bool SetValue<T>(ref T tStore, T tNewVal, string strProperty)
+		protected bool SetValue<T>(ref T tStore, T tNewVal, [CallerMemberName] string strProperty = null)
 		{
 			// object.Equals handles null on either side and boxes value types, so setting null
 			// over null raises nothing.
@@ -113,7 +111,7 @@ namespace lansavik.WorkshopAssistant.ViewModels
 			return false;
 		}
 
-		protected bool SetValueRef<T>(ref T tStore, T tNewVal, string strProperty) where T : class
+		protected bool SetValueRef<T>(ref T tStore, T tNewVal, [CallerMemberName] string strProperty = null) where T : class
 		{
 			// Compares references only, so a different instance with equal contents still raises
 			// PropertyChanged.

@@ -3,18 +3,14 @@ using System;
 using Xamarin.Forms;
 
 using lansavik.WorkshopAssistant.Controls;
-using lansavik.WorkshopAssistant.Controls.Behaviours;
-using lansavik.WorkshopAssistant.Controls.Converters;
 using lansavik.WorkshopAssistant.Database;
 using lansavik.WorkshopAssistant.Enums;
 using lansavik.WorkshopAssistant.Server;
 using lansavik.WorkshopAssistant.Managers;
 using lansavik.WorkshopAssistant.Models;
-using lansavik.WorkshopAssistant.Models.JobAssistant;
 using lansavik.WorkshopAssistant.Views;
 using lansavik.WorkshopAssistant.Views.DocumentViewer;
 using lansavik.WorkshopAssistant.Views.JobAssistant;
-using lansavik.WorkshopAssistant.Views.JobAssistant.Assistances;
 using lansavik.WorkshopAssistant.Views.ProductionPhotos;
 using lansavik.WorkshopAssistant.Views.Delivery;
 using lansavik.WorkshopAssistant.Views.Loading;

@@ -1,6 +1,4 @@
 using System;
-using Android.Runtime;
-using Java.Lang;
 using lansavik.WorkshopAssistant.Interfaces;
 
 namespace lansavik.WorkshopAssistant.Droid.Platform

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 
 using Xamarin.Forms;
-using Plugin.Settings;
 using lansavik.WorkshopAssistant.Database.Models;
 using lansavik.WorkshopAssistant.Enums;
 

@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using Plugin.Settings;
 
 using lansavik.WorkshopAssistant.Enums;
 

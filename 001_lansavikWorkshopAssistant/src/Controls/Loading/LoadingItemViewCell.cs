@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
 using Xamarin.Forms;
-using Syncfusion.SfPdfViewer.XForms;
 
 using lansavik.WorkshopAssistant.Database.Models;
 using lansavik.WorkshopAssistant.Enums;

@@ -1,4 +1,3 @@
-using SyveTro.Extensions;
 using SQLite;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -2,7 +2,6 @@ using System;
 using SQLite;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using SyveTro.Extensions;
 using System.Linq;
 
 namespace lansavik.WorkshopAssistant.Database.Models

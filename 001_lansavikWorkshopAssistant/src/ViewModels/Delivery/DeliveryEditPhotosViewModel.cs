@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Xamarin.Forms;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;
 
 using static lansavik.WorkshopAssistant.Database.Database;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Timers;
 
 using Xamarin.Forms;
-using Xamarin.CommunityToolkit.Extensions;
 
 using lansavik.WorkshopAssistant.Controls;
 using static lansavik.WorkshopAssistant.Database.Database;

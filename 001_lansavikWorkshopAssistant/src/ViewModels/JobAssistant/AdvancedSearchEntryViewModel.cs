@@ -1,7 +1,5 @@
 using lansavik.WorkshopAssistant.Database;
-using lansavik.WorkshopAssistant.Database.Generics;
 using lansavik.WorkshopAssistant.Database.Models;
-using lansavik.WorkshopAssistant.Database.Models.EFocx;
 using lansavik.WorkshopAssistant.Helpers;
 using lansavik.WorkshopAssistant.Managers;
 using lansavik.WorkshopAssistant.Models;

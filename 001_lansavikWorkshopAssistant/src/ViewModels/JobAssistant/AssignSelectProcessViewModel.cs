@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using lansavik.WorkshopAssistant.Database.Models;
-using lansavik.WorkshopAssistant.Database.Models.Bases;
 using lansavik.WorkshopAssistant.Helpers;
 using lansavik.WorkshopAssistant.Managers;
 using lansavik.WorkshopAssistant.Models;

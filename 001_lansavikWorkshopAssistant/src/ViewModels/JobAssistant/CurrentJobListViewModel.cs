@@ -6,7 +6,6 @@ using lansavik.WorkshopAssistant.Managers;
 using lansavik.WorkshopAssistant.Server;
 using lansavik.WorkshopAssistant.Views.DocumentViewer;
 using lansavik.WorkshopAssistant.Views.JobAssistant;
-using SyveTro.ResultClasses;
 using Xamarin.Forms;
 
 namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant

@@ -7,7 +7,6 @@ using Xamarin.Forms;
 using lansavik.WorkshopAssistant.Database;
 using lansavik.WorkshopAssistant.Database.Models;
 using lansavik.WorkshopAssistant.Helpers;
-using lansavik.WorkshopAssistant.Interfaces.Database;
 using lansavik.WorkshopAssistant.Managers;
 using lansavik.WorkshopAssistant.Server;
 using lansavik.WorkshopAssistant.Views.JobAssistant;

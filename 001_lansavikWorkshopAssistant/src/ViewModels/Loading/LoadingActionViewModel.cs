@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using lansavik.WorkshopAssistant.Database.Models;
-using lansavik.WorkshopAssistant.Model;
 using lansavik.WorkshopAssistant.Server;
 using lansavik.WorkshopAssistant.Views.Loading;
 

@@ -2,7 +2,6 @@ using lansavik.WorkshopAssistant.ViewModels.Delivery;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

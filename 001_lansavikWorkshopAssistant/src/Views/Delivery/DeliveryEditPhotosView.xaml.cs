@@ -1,11 +1,4 @@
 using lansavik.WorkshopAssistant.ViewModels.Delivery;
-using PanCardView;
-using PanCardView.Controls;
-using PanCardView.Processors;
-using PanCardView.Resources;
-using Xamarin.CommunityToolkit;
-using Xamarin.CommunityToolkit.Extensions;
-using Xamarin.CommunityToolkit.UI.Views.Options;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,5 +1,4 @@
 using lansavik.WorkshopAssistant.ViewModels.DocumentViewer;
-using Syncfusion.SfPdfViewer.XForms;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,6 +1,5 @@
 namespace lansavik.WorkshopAssistant.Views.JobAssistant
 {
-    using Xamarin.CommunityToolkit.Effects;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
 

@@ -1,8 +1,5 @@
 using lansavik.WorkshopAssistant.Controls;
-using lansavik.WorkshopAssistant.Data;
 using lansavik.WorkshopAssistant.ViewModels.JobAssistant;
-using Syncfusion.Pdf;
-using Syncfusion.Pdf.Parsing;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

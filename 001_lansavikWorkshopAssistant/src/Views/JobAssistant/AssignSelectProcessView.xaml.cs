@@ -1,5 +1,4 @@
 using lansavik.WorkshopAssistant.ViewModels.JobAssistant;
-using Xamarin.CommunityToolkit.Behaviors;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,8 +1,6 @@
 using lansavik.WorkshopAssistant.ViewModels.JobAssistant;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Xamarin.CommunityToolkit.Markup;
-using static Xamarin.CommunityToolkit.Markup.GridRowsColumns;
 using lansavik.WorkshopAssistant.Controls;
 
 namespace lansavik.WorkshopAssistant.Views.JobAssistant

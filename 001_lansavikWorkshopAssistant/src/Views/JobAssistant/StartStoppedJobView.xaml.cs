@@ -1,4 +1,3 @@
-using lansavik.WorkshopAssistant.Models.JobAssistant;
 using lansavik.WorkshopAssistant.ViewModels.JobAssistant;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -2,7 +2,6 @@ using lansavik.WorkshopAssistant.Controls;
 using lansavik.WorkshopAssistant.Converters;
 using lansavik.WorkshopAssistant.ViewModels.ProductionPhotos;
 
-using Syncfusion.SfCarousel.XForms;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
