@@ -4,10 +4,12 @@ namespace lansavik.WorkshopAssistant.Controls
 {
     public partial class ItemSelector2 : ContentView
     {
+#if false
         public ItemSelector2()
         {
             InitializeComponent();
         }
+#endif
 
         /// <summary>
         /// Builds the row template: one Auto column for quantity and four equal Star columns, plus
@@ -77,6 +79,7 @@ namespace lansavik.WorkshopAssistant.Controls
             return label;
         }
 
+#if false
         /// <summary>
         /// Looks in this control's resources first, then the application's; a key in neither makes
         /// the indexer throw, and a non-Style value fails the cast.
@@ -87,5 +90,6 @@ namespace lansavik.WorkshopAssistant.Controls
                 return (Style)value;
             return (Style)Application.Current.Resources[key];
         }
+#endif
     }
 }

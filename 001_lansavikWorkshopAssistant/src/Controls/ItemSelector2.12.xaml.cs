@@ -12,7 +12,6 @@ namespace lansavik.WorkshopAssistant.Controls
     ///     Containing multi grid columns with dynamic resources and styles to hold data relevant to the book in phases.
     /// </para>
     /// </summary>
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ItemSelector2 : ContentView
     {
         /// <summary>

@@ -1,6 +1,5 @@
 using lansavik.WorkshopAssistant.Controls;
 using lansavik.WorkshopAssistant.Database.Models;
-using Plugin.Settings;
 using System.Collections.ObjectModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

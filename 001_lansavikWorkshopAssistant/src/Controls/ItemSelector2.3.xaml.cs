@@ -1,11 +1,8 @@
-using Xamarin.CommunityToolkit.ObjectModel;
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Xamarin.CommunityToolkit.Behaviors;
 using System.Linq;
-using lansavik.WorkshopAssistant.Pages;
 
 namespace lansavik.WorkshopAssistant.Controls
 {

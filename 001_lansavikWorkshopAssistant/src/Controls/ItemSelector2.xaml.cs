@@ -1,5 +1,4 @@
 using lansavik.WorkshopAssistant.Database.Models;
-using lansavik.WorkshopAssistant.Embedded;
 using System;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
@@ -462,7 +461,7 @@ namespace lansavik.WorkshopAssistant.Controls
                 // means the entry was cancelled and nothing moves.
                 if ((lstSelected.Count > 0) && (lstSelected[0].Quantity > 0))
                 {
-                    int? intQuantity = await EnterQuantity(lstSelected[0].Quantity, null);
+                    int? intQuantity = await EnterQuantity.Invoke(lstSelected[0].Quantity, null);
                     if (intQuantity != null)
                     {
                         AddToSelected(lstSelected[0], intQuantity.Value);
@@ -563,7 +562,7 @@ namespace lansavik.WorkshopAssistant.Controls
                 {
                     // Single-select prompts for a quantity limited by the first selected group's
                     // quantity.
-                    int? intQuantity = await EnterQuantity(lstSelected[0].Quantity, null);
+                    int? intQuantity = await EnterQuantity.Invoke(lstSelected[0].Quantity, null);
                     if (intQuantity != null)
                     {
                         RemoveFromSelection(lstSelected[0], intQuantity.Value);

@@ -238,7 +238,7 @@ namespace lansavik.WorkshopAssistant.Controls
 
 					if (le != null)
 					{
-						Layout.LayoutChildIntoBoundingRegion(le.Button, le.Rect);
+						Xamarin.Forms.Layout.LayoutChildIntoBoundingRegion(le.Button, le.Rect);
 					}
 				}
 			}

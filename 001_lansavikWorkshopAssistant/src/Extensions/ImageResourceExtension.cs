@@ -48,6 +48,17 @@ namespace lansavik.WorkshopAssistant.Extensions
         }
     }
 
+    /// <summary>
+    /// Lets a resource name load its image directly, e.g. "IconIdle.png".GetImage().
+    /// </summary>
+    public static class ImageResourceExtensionProcedures
+    {
+        public static ImageSource GetImage(this string strName)
+        {
+            return ImageResourceExtension.GetImage(strName);
+        }
+    }
+
     #region Timesheet Display Mode Extensions
     /// <summary>
     /// Picks the text for the current column display mode when the markup is evaluated; unknown

@@ -42,7 +42,7 @@ namespace lansavik.WorkshopAssistant.Helpers
         /// Unlike employees, process codes are compared case-sensitively, so "p10" in the setting
         /// does not match "P10".
         /// </summary>
-        public static ObservableCollection<Process> FilterProcesses(Table<Process> tProcesses)
+        public static ObservableCollection<Process> FilterProcesses(this Table<Process> tProcesses)
         {
             List<string> listFilter = new List<string>();
             ObservableCollection<Process> ocFiltered = new ObservableCollection<Process>();
@@ -101,7 +101,7 @@ namespace lansavik.WorkshopAssistant.Helpers
             return eEmployees.ToObservableCollectionSort((x, y) => x.Name.CompareTo(y.Name));
         }
 
-        public static ObservableCollection<Process> SortProcesses(IEnumerable<Process> eProcesses)
+        public static ObservableCollection<Process> SortProcesses(this IEnumerable<Process> eProcesses)
         {
             List<Process> listTemp = new List<Process>(eProcesses);
 
@@ -123,7 +123,7 @@ namespace lansavik.WorkshopAssistant.Helpers
             return new ObservableCollection<Process>(listTemp);
         }
 
-        public static ObservableCollection<Contract> SortContracts(IEnumerable<Contract> eContracts)
+        public static ObservableCollection<Contract> SortContracts(this IEnumerable<Contract> eContracts)
         {
             return eContracts.ToObservableCollectionSort((x, y) => x.Name.CompareTo(y.Name));
         }

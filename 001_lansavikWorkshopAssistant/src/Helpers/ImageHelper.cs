@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using System.Drawing;
+using Size = System.Drawing.Size;
 
 using lansavik.WorkshopAssistant.Interfaces;
 using Xamarin.Forms;

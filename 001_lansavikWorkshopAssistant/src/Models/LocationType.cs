@@ -35,11 +35,11 @@ namespace lansavik.WorkshopAssistant.Models
         {
             return new ObservableCollection<LocationType>()
             {
-                new LocationType(LocationTypeEnum.STORAGE,"Storage"),
-                new LocationType(LocationTypeEnum.WORKSHOP,"Workshop"),
-                new LocationType(LocationTypeEnum.SUBCONTRACTOR,"Subcontractor"),
-                new LocationType(LocationTypeEnum.ERECTION_SITE,"Erection Site"),
-                new LocationType(LocationTypeEnum.CONTRACT_OFF_SITE,"Contract Off-Site")
+                new LocationType(LocationTypeEnum.Storage,"Storage"),
+                new LocationType(LocationTypeEnum.Workshop,"Workshop"),
+                new LocationType(LocationTypeEnum.Subcontractor,"Subcontractor"),
+                new LocationType(LocationTypeEnum.ErectionSite,"Erection Site"),
+                new LocationType(LocationTypeEnum.ContractOffSite,"Contract Off-Site")
             };
         }
     }

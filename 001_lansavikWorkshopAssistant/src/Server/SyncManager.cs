@@ -734,16 +734,16 @@ namespace lansavik.WorkshopAssistant.Server
                 if (dDelivery.Uploaded == false)
                 {
                     // The local status is restored after the save, so a note the user submitted
-                    // stays Submitted and is submitted later in this loop.
+                    // stays Complete and is submitted later in this loop.
                     DeliveryStatusEnum dseOldStatusID = dDelivery.StatusID;
 
                     SyveTro.Models.Delivery wdDelivery = dDelivery.ToWebService();
 
-                    // The note is created on the server as NotDelivered, not Submitted. Its items
+                    // The note is created on the server as ReadyToShip, not Complete. Its items
                     // and photos then reach the server before the note is submitted.
-                    if (wdDelivery.StatusID == DeliveryStatusEnum.Submitted)
+                    if (wdDelivery.StatusID == DeliveryStatusEnum.Complete)
                     {
-                        wdDelivery.StatusID = DeliveryStatusEnum.NotDelivered;
+                        wdDelivery.StatusID = DeliveryStatusEnum.ReadyToShip;
                     }
 
                     try
@@ -815,9 +815,9 @@ namespace lansavik.WorkshopAssistant.Server
                 });
 
                 // The note is submitted only after its items and photos have been accepted. If the
-                // submit fails, the note goes back to NotDelivered and is marked for another
+                // submit fails, the note goes back to ReadyToShip and is marked for another
                 // upload.
-                if (dDelivery.StatusID == DeliveryStatusEnum.Submitted)
+                if (dDelivery.StatusID == DeliveryStatusEnum.Complete)
                 {
                     // Convert the Delivery to a web service Delivery
                     SyveTro.Models.Delivery wdDelivery = dDelivery.ToWebService();
@@ -831,7 +831,7 @@ namespace lansavik.WorkshopAssistant.Server
                     {
                         OnMainThread(() =>
                         {
-                            dDelivery.StatusID = DeliveryStatusEnum.NotDelivered;
+                            dDelivery.StatusID = DeliveryStatusEnum.ReadyToShip;
                             dDelivery.Error = wseWebServiceException.InnerMessage;
                             dDelivery.Uploaded = false;
                             dDelivery.Save();
@@ -844,7 +844,7 @@ namespace lansavik.WorkshopAssistant.Server
                     {
                         OnMainThread(() =>
                         {
-                            dDelivery.StatusID = DeliveryStatusEnum.NotDelivered;
+                            dDelivery.StatusID = DeliveryStatusEnum.ReadyToShip;
                             dDelivery.Error = eException.Message;
                             dDelivery.Uploaded = false;
                             dDelivery.Save();
@@ -1131,7 +1131,7 @@ namespace lansavik.WorkshopAssistant.Server
 
                     // The loading is created on the server as Open. Its items are sent before it
                     // is submitted further down.
-                    if (wlLoading.Status == LoadingStatusEnum.Submitted)
+                    if (wlLoading.Status == LoadingStatusEnum.Complete)
                     {
                         wlLoading.Status = LoadingStatusEnum.Open;
                     }
@@ -1193,7 +1193,7 @@ namespace lansavik.WorkshopAssistant.Server
                 
                 // The loading is submitted only after its items have been accepted. If the submit
                 // fails, it goes back to Open and is marked for another upload.
-                if (lLoading.Status == LoadingStatusEnum.Submitted)
+                if (lLoading.Status == LoadingStatusEnum.Complete)
                 {
                     // Convert the Loading to a web service Loading
                     SyveTro.Models.Loading wlLoading = lLoading.ToWebService();

@@ -1,6 +1,5 @@
 namespace lansavik.WorkshopAssistant.Themes
 {
-    using Xamarin.CommunityToolkit.UI.Views;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
 
@@ -8,6 +7,10 @@ namespace lansavik.WorkshopAssistant.Themes
     {
         private sealed partial class LoadingTemplate
         {
+            internal object[] parentValues;
+
+            internal BaseTheme root;
+
             /// <summary>
             /// Builds the page template in code: page content underneath, loading overlay on top.
             /// Both fill the parent, so the overlay covers the content only while shown.

@@ -158,7 +158,7 @@ namespace lansavik.WorkshopAssistant.ViewModels
 		/// </summary>
 		protected override void Init(object initData)
 		{
-			if (initData is Delivery d)
+			if (initData is Database.Models.Delivery d)
 			{
 				m_ilDeliveryLocation   = ItemLocation.GetByID(d.DestLocationID);
 				m_intDestinationProcessID = d.ProcessID;
@@ -175,7 +175,7 @@ namespace lansavik.WorkshopAssistant.ViewModels
 				SearchItemsCommand.ChangeCanExecute();
 			}
 
-			else if (initData is Loading l)
+			else if (initData is Database.Models.Loading l)
 			{
 				PopulateLookups();
 

@@ -33,7 +33,7 @@ namespace lansavik.WorkshopAssistant.Database.Models
 		private				DateTime?	m_dtUpdatedUtc;
 		private				long?		m_lngRowVersion;
 		private				DeliveryStatusEnum
-									m_dseStatusID					= DeliveryStatusEnum.Pending;
+									m_dseStatusID					= DeliveryStatusEnum.Preparation;
 		private				string		m_strSignatureMimeType;
 		private				byte[]		m_abytSignatureBytes;
 		private				string		m_strSignaturePerson;

@@ -107,7 +107,7 @@ namespace lansavik.WorkshopAssistant.Database.Models
             m_strName = strName;
             m_intEmployeeID = eEmployee.ID;
             m_intTrailerID = tTrailer.ID;
-            m_lseStatus = LoadingStatusEnum.Incomplete;
+            m_lseStatus = LoadingStatusEnum.Open;
             m_dtCreatedUtc = DateTime.UtcNow;
             m_lngRowVersion = null;
 

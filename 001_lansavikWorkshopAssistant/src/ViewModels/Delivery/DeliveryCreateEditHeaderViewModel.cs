@@ -453,7 +453,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.Delivery
             {
                 case LocationTypeEnum.Storage:
                 case LocationTypeEnum.Workshop:
-                case LocationTypeEnum.SubContractor:
+                case LocationTypeEnum.Subcontractor:
                     // Internal destinations need a destination facility; erection and off-site
                     // destinations have none, so only source and location are checked.
                     return ((this.SourceFacility != null) && (this.DestFacility != null) && (this.DestLocation != null));
@@ -526,7 +526,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.Delivery
                 {
                     case LocationTypeEnum.Storage:
                     case LocationTypeEnum.Workshop:
-                    case LocationTypeEnum.SubContractor:
+                    case LocationTypeEnum.Subcontractor:
 
                         this.CanSelectDestFacility = true;
                         this.CanSelectAddress = false;
@@ -605,7 +605,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.Delivery
                 {
                     case LocationTypeEnum.Storage: return Settings.ProductionDeliveryNote_StorageMask;
                     case LocationTypeEnum.Workshop: return Settings.ProductionDeliveryNote_WorkshopMask;
-                    case LocationTypeEnum.SubContractor: return Settings.ProductionDeliveryNote_SubContractorMask;
+                    case LocationTypeEnum.Subcontractor: return Settings.ProductionDeliveryNote_SubContractorMask;
                     case LocationTypeEnum.ErectionSite: return Settings.ProductionDeliveryNote_ErectionSiteMask;
                     case LocationTypeEnum.ContractOffSite: return Settings.ProductionDeliveryNote_ContractOffSiteMask;
                 }

@@ -22,7 +22,19 @@ namespace lansavik.WorkshopAssistant.ViewModels.Delivery
         public Database.Models.Delivery Delivery
         {
             get { return m_dDelivery; }
-            private set { this.SetValueRef(ref m_dDelivery, value, "Delivery"); }
+            private set { if (this.SetValueRef(ref m_dDelivery, value, "Delivery")) this.NotifyPropertyChanged(nameof(ShippingAgentTrailer)); }
+        }
+
+        /// <summary>Shipping agent and trailer names, shown as "agent / trailer"</summary>
+        public string ShippingAgentTrailer
+        {
+            get
+            {
+                if (m_dDelivery == null) return null;
+                string strShippingAgent = m_dDelivery.ShippingAgentID.HasValue ? Database.Models.ShippingAgent.GetByID(m_dDelivery.ShippingAgentID.Value)?.Name : null;
+                string strTrailer = m_dDelivery.TrailerID.HasValue ? Database.Models.Trailer.GetByID(m_dDelivery.TrailerID.Value)?.Name : null;
+                return strShippingAgent + " / " + strTrailer;
+            }
         }
 
         /// <summary>Back command</summary>
@@ -66,7 +78,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.Delivery
                 // Record delivery and trigger a sync
                 this.Delivery.SignatureTimestampUtc = DateTime.UtcNow;
                 this.Delivery.Uploaded = false;
-                this.Delivery.StatusID = DeliveryStatusEnum.Received;
+                this.Delivery.StatusID = DeliveryStatusEnum.Complete;
                 // On failure the in-memory changes stay on Delivery while the user stays on this
                 // page and can retry.
                 Database.Database.Deliveries.Save();

@@ -231,7 +231,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.Delivery
 
         public class LocationTypeAll : LocationType
         {
-            public LocationTypeAll() : base(LocationTypeEnum.All, "[All]")
+            public LocationTypeAll() : base((LocationTypeEnum)9999, "[All]")
             {
             }
         }

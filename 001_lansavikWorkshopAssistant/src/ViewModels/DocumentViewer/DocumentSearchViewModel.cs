@@ -11,6 +11,8 @@ using lansavik.WorkshopAssistant.Server;
 using SyveTro.Enums;
 using SyveTro.JsonModels;
 using SyveTro.Models;
+using Contract = lansavik.WorkshopAssistant.Database.Models.Contract;
+using Phase = lansavik.WorkshopAssistant.Database.Models.Phase;
 using lansavik.WorkshopAssistant.Views.DocumentViewer;
 
 namespace lansavik.WorkshopAssistant.ViewModels.DocumentViewer
@@ -338,7 +340,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.DocumentViewer
                         parms.PhaseID = SelectedPhase.ID;
                     }
                     parms.Name = SearchName;
-                    parms.NameSearchType = m_blnFullMatch ? NameSearchTypeEnum.Full : NameSearchTypeEnum.Partial;
+                    parms.NameSearchType = m_blnFullMatch ? NameSearchTypeEnum.FullMatch : NameSearchTypeEnum.PartialMatch;
 
                     // Perform search
                     List<DocumentDetails> lstResult = await wsService.DocumentSearchAsync(parms);

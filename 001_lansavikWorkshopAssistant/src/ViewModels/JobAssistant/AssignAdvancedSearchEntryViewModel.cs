@@ -468,7 +468,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
 
             if (m_blnReturnToCaller) await PopPage(eAdvancedSearchParams);
 
-            else await this.ReplacePage<AssignNewJobView>(new AssignNewJobViewModel.InitData(CurrentEmployee, eSelectedProcess, SelectedEmployees, eAdvancedSearchParams: eAdvancedSearchParams));
+            else await this.ReplacePage<AssignNewJobView>(new AssignNewJobViewModel.InitData(CurrentEmployee, eSelectedProcess, SelectedEmployees, aspParams: eAdvancedSearchParams));
         }
 
         /// <summary>

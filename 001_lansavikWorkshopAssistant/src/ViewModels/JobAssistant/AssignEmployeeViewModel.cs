@@ -115,15 +115,15 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
 
         async void DoAssign()
         {
-            // Settings choose the job selection flow: One goes to process selection, Two to
-            // advanced search. Any other value does nothing.
+            // Settings choose the job selection flow: Original goes to process selection,
+            // Filtered to advanced search. Any other value does nothing.
             switch (Settings.JobAssistant_JobSelectMethod)
             {
-                case SyveTro.Enums.JobSelectMethodEnum.One:
+                case SyveTro.Enums.JobSelectMethodEnum.Original:
                     await this.ReplacePage<AssignSelectProcessView>(new AssignSelectProcessViewModel.InitData(CurrentEmployee, SelectedEmployees.ToList()));
                     break;
 
-                case SyveTro.Enums.JobSelectMethodEnum.Two:
+                case SyveTro.Enums.JobSelectMethodEnum.Filtered:
                     await this.ReplacePage<AssignAdvancedSearchEntryView>(new AssignAdvancedSearchEntryViewModel.InitData(CurrentEmployee, SelectedEmployees.ToList()));
                     break;
             }

@@ -279,10 +279,10 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
         {
             switch (Settings.JobAssistant_JobSelectMethod)
             {
-                case JobSelectMethodEnum.BarcodeScan:
+                case JobSelectMethodEnum.Original:
                     await PushPage<SearchEntryView>(new SearchEntryViewModel.InitData(m_eCurrentEmployee));
                     break;
-                case JobSelectMethodEnum.AdvancedSearch:
+                case JobSelectMethodEnum.Filtered:
                     await PushPage<AssignAdvancedSearchEntryView>(new AssignAdvancedSearchEntryViewModel.InitData(m_eCurrentEmployee, SelectedEmployees, true));
                     break;
             }
@@ -469,7 +469,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                 int? intQuantity;
                 switch (wojrResult.Usage)
                 {
-                    case ItemUsageEnum.AssignMaxOne:
+                    case ItemUsageEnum.PromptForQuantityIfMultiple:
                         intMaxQuantity = GetMaxSelectableJobs(lstJobs);
                         // The user is asked for a quantity only when more than one item can be
                         // taken; a cancelled prompt leaves everything unchanged.
@@ -481,7 +481,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                         }
                         else ProcessScanJobs(lstJobs);
                         break;
-                    case ItemUsageEnum.TotalQuantity:
+                    case ItemUsageEnum.PromptForQuantityAlways:
                         // Here the quantity prompt is bounded by the total across every process,
                         // not just the current one.
                         intMaxQuantity = GetTotalQuantity(lstJobs);
@@ -489,12 +489,12 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                         if (!intQuantity.HasValue) return;
                         ProcessScanJobs(lstJobs, intQuantity.Value);
                         break;
-                    case ItemUsageEnum.AssignmentSplitByOperator:
+                    case ItemUsageEnum.DisplayItems:
                         // Split-by-operator results are listed as returned, without any automatic
                         // selection or reduction for jobs already selected.
                         JobsSource = new ObservableCollection<Job>(lstJobs);
                         break;
-                    case ItemUsageEnum.ScanMulti:
+                    case ItemUsageEnum.AddItems:
                         ProcessScanJobs(lstJobs);
                         break;
                 }

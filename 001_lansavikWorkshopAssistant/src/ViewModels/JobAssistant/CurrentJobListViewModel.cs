@@ -171,7 +171,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
         {
             // An expired licence blocks the action before any page is pushed or server call is
             // made.
-            if (LicenceManager.Licensing.LicenseState == Existco.Licensing.LicenseStatus.LicenseExpired)
+            if (LicenceManager.Licensing.LicenseState == Existco.Licensing.LicenseStatus.Expired)
             {
                 await DisplayAlert("Error", "Could not process jobs - License expired", "OK");
                 return;
@@ -221,7 +221,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
         /* Stop Command */
         private async void DoStopCommand()
         {
-            if (LicenceManager.Licensing.LicenseState == Existco.Licensing.LicenseStatus.LicenseExpired)
+            if (LicenceManager.Licensing.LicenseState == Existco.Licensing.LicenseStatus.Expired)
             {
                 await DisplayAlert("Error", "Could not process jobs - License expired", "OK");
                 return;
@@ -261,7 +261,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
         private async void DoCancelCommand()
         {
 
-            if (LicenceManager.Licensing.LicenseState == Existco.Licensing.LicenseStatus.LicenseExpired)
+            if (LicenceManager.Licensing.LicenseState == Existco.Licensing.LicenseStatus.Expired)
             {
                 await DisplayAlert("Error", "Could not process jobs - License expired", "OK");
                 return;
@@ -306,10 +306,10 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
             JobsSource = null;
             switch (Settings.JobAssistant_JobSelectMethod)
             {
-                case SyveTro.Enums.JobSelectMethodEnum.SelectOnScreen:
+                case SyveTro.Enums.JobSelectMethodEnum.Original:
                     await this.ReplacePage<ProcessListView>(new ProcessListViewModel.InitData(m_eCurrentEmployee));
                     break;
-                case SyveTro.Enums.JobSelectMethodEnum.BarcodeScan:
+                case SyveTro.Enums.JobSelectMethodEnum.Filtered:
                     await this.ReplacePage<AdvancedSearchEntryView>(new AdvancedSearchEntryViewModel.InitData(m_eCurrentEmployee, false));
                     break;
             }

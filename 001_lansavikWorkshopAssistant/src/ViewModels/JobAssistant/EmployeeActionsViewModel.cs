@@ -191,10 +191,10 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
             // For any other select method this command does nothing.
             switch (Settings.JobAssistant_JobSelectMethod)
             {
-                case SyveTro.Enums.JobSelectMethodEnum.SelectOnScreen:
+                case SyveTro.Enums.JobSelectMethodEnum.Original:
                     await this.ReplacePage<ProcessListView>(new ProcessListViewModel.InitData(m_eCurrentEmployee));
                     break;
-                case SyveTro.Enums.JobSelectMethodEnum.BarcodeScan:
+                case SyveTro.Enums.JobSelectMethodEnum.Filtered:
                     await this.ReplacePage<AdvancedSearchEntryView>(new AdvancedSearchEntryViewModel.InitData(m_eCurrentEmployee, false));
                     break;
             }

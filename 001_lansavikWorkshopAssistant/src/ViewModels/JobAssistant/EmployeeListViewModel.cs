@@ -174,10 +174,10 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                 // but still clears the selection.
                 switch (Settings.JobAssistant_JobSelectMethod)
                 {
-                    case SyveTro.Enums.JobSelectMethodEnum.ByProcess:
+                    case SyveTro.Enums.JobSelectMethodEnum.Original:
                         await this.PushPage<ProcessListView>(new ProcessListViewModel.InitData(this.SelectedEmployee));
                         break;
-                    case SyveTro.Enums.JobSelectMethodEnum.ByMark:
+                    case SyveTro.Enums.JobSelectMethodEnum.Filtered:
                         await this.PushPage<AdvancedSearchEntryView>(new AdvancedSearchEntryViewModel.InitData(this.SelectedEmployee, false));
                         break;
                 }

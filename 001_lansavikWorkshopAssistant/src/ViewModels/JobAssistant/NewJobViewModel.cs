@@ -260,10 +260,10 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
         {
             switch (Settings.JobAssistant_JobSelectMethod)
             {
-                case SyveTro.Enums.JobSelectMethodEnum.ByProcess:
+                case SyveTro.Enums.JobSelectMethodEnum.Original:
                     await this.PushPage<SearchEntryView>(new SearchEntryViewModel.InitData(this.m_eCurrentEmployee));
                     break;
-                case SyveTro.Enums.JobSelectMethodEnum.ByMark:
+                case SyveTro.Enums.JobSelectMethodEnum.Filtered:
                     await this.PushPage<AdvancedSearchEntryView>(new AdvancedSearchEntryViewModel.InitData(this.m_eCurrentEmployee, true));
                     break;
             }
@@ -481,10 +481,10 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                 lstJobs = Job.LoadListFromWebService(ajrResult.Jobs);
 
                 // How the barcode's jobs are handled depends on how the server marks its usage.
-                // FilterSelection only lists the jobs, with nothing deducted or added.
+                // DisplayItems only lists the jobs, with nothing deducted or added.
                 switch (ajrResult.Usage)
                 {
-                    case ItemUsageEnum.SingleUse:
+                    case ItemUsageEnum.PromptForQuantityIfMultiple:
                         Int32 intMaxSelectableJobQuantity = this.GetMaxSelectableJobs(lstJobs);
                         // A quantity is asked for only when more than one unit is available for
                         // the current process; a cancelled prompt does nothing.
@@ -514,7 +514,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                             }
                         }
                         break;
-                    case ItemUsageEnum.MultiUse:
+                    case ItemUsageEnum.PromptForQuantityAlways:
                         // The multi-use prompt offers the total across all processes, but
                         // ProcessScanJobs adds only jobs for the current process.
                         Int32 intTotalQuantity = this.GetTotalQuantity(lstJobs);
@@ -524,10 +524,10 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                             this.ProcessScanJobs(lstJobs, intNewQuantity.Value);
                         }
                         break;
-                    case ItemUsageEnum.FilterSelection:
+                    case ItemUsageEnum.DisplayItems:
                         this.JobsSource = new ObservableCollection<Job>(lstJobs);
                         break;
-                    case ItemUsageEnum.Unlimited:
+                    case ItemUsageEnum.AddItems:
                         if (Settings.JobAssistant_EnableMultiScan)
                         {
                             foreach (Job jbScannedJobs in lstJobs)
@@ -573,7 +573,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                                             intCuttingPlanID:  aspParams.CuttingPlan?.ID,
                                             intBundleID:       aspParams.Bundle?.ID,
                                             intPhaseID:        aspParams.Phase?.ID,
-                                            intFilterProcessID: DataTools.GetProcessFilterList()));
+                                            lstLimitProcessIDs: DataTools.GetProcessFilterList()));
                     this.SetJobsSource(lstJobs);
                 }
             }
@@ -623,7 +623,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                 {
                     using (WebService wsService = await WebService.Create())
                     {
-                        List<Job> lstJobs = Job.LoadListFromWebService(await wsService.JobsGetAvailable(intProcessID : CurrentProcess?.ID, intFilterProcessID: DataTools.GetProcessFilterList()));
+                        List<Job> lstJobs = Job.LoadListFromWebService(await wsService.JobsGetAvailable(intProcessID : CurrentProcess?.ID, lstLimitProcessIDs: DataTools.GetProcessFilterList()));
                         SetJobsSource(lstJobs);
                     }
                 }

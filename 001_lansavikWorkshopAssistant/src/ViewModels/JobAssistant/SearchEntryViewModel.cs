@@ -150,7 +150,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
             // the server here.
             JobSearchParams payload = new()
             {
-                SearchMode = JobSearchMode.Default
+                SearchMode = JobSearchMode.MatchAll
             };
 
             // Each field is a comma separated list; an empty field adds nothing to its list.

@@ -1,6 +1,4 @@
-using SyveTro;
 using SyveTro.JsonModels;
-using SyveTro.Models;
 
 using System;
 using System.Collections.ObjectModel;

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using SyveTro;
 using SyveTro.Enums;
-using SyveTro.Models;
 using Xamarin.Forms;
 using lansavik.WorkshopAssistant.Database;
 using lansavik.WorkshopAssistant.Views.Loading;
@@ -312,7 +311,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.Loading
         /// </summary>
         private void CreateDeliveryFromLoading()
         {
-            Delivery deliNew = new Delivery(Name,
+            Database.Models.Delivery deliNew = new Database.Models.Delivery(Name,
                                             Description,
                                             DeliveryDate,
                                             SourceFacility,

@@ -99,9 +99,9 @@ namespace lansavik.WorkshopAssistant.ViewModels.Loading
             {
                 if(lResults != null && lResults.Count > 0)
                 {
-                    foreach (ItemSearchResult isrResult in lResults)
+                    foreach (ItemSearchResult isrSub in lResults)
                     {
-                        LoadingItem diNewDItem = LoadingItem.FromWebService(Loading.ID, isrResult);
+                        LoadingItem diNewDItem = LoadingItem.FromWebService(Loading.ID, isrSub);
                         AddLoadingItem(diNewDItem);
                     }
 

@@ -40,7 +40,7 @@ namespace lansavik.WorkshopAssistant.Views.Delivery {
 
             Picker AddPicker(string selectedPath, string itemsPath, string visiblePath) {
                 Picker picker = new Picker();
-                picker.SetBinding(Picker.SelectedItemProperty, new Binding(selectedPath, BindingMode.OneWay));
+                picker.SetBinding(Picker.SelectedItemProperty, new Binding(selectedPath, BindingMode.TwoWay));
                 picker.SetBinding(Picker.ItemsSourceProperty, new Binding(itemsPath));
                 picker.ItemDisplayBinding = new Binding("Name");
                 if (visiblePath != null) {

@@ -1,5 +1,3 @@
-using Plugin.Settings;
-using Plugin.Settings.Abstractions;
 
 
 using Xamarin.Forms;
@@ -7,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace lansavik.WorkshopAssistant.Views.Delivery
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DeliveryCreateEditHeaderView : BaseView
     {
     }

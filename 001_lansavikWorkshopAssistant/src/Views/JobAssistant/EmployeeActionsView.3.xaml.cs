@@ -1,7 +1,4 @@
 using lansavik.WorkshopAssistant.Models;
-using lansavik.WorkshopAssistant.Services.Data;
-using lansavik.WorkshopAssistant.Services.Security;
-using lansavik.WorkshopAssistant.VM.JobAssistantVM;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

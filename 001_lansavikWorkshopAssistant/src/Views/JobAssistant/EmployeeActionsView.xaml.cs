@@ -1,4 +1,3 @@
-using MELREMEXWorkshop.BusinessLogic.Entities;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace lansavik.WorkshopAssistant.Views.JobAssistant;
 
-[XamlFilePath("Views\\JobAssistant\\ProcessListView.xaml")]
 [XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class ProcessListView : BaseView
 {
