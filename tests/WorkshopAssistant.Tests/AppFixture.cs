@@ -1,0 +1,65 @@
+using System;
+using System.IO;
+using lansavik.WorkshopAssistant.Helpers;
+using lansavik.WorkshopAssistant.Host;
+using Microsoft.AspNetCore.Builder;
+using WorkshopServer;
+using Xamarin.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace lansavik.WorkshopAssistant.Tests
+{
+    /// <summary>
+    /// One app per test run, as on a phone: its data folder is a temporary one, the stand-in server runs
+    /// in-process on a free loopback port, and the Settings point the app at it before the app starts.
+    /// </summary>
+    public static class AppFixture
+    {
+        static readonly object ms_objLock = new object();
+        static WebApplication ms_waServer;
+
+        public static string DataFolder { get; private set; }
+        public static string ServerUrl { get; private set; }
+        public static Store Store => ServerHost.GetStore(ms_waServer);
+
+        /// <summary>Starts the server, the phone and the app once; the screen shows the main view.</summary>
+        public static Screen Start()
+        {
+            lock (ms_objLock)
+            {
+                if (ms_waServer == null)
+                {
+                    DataFolder = Path.Combine(Path.GetTempPath(), "wa-tests-" + Guid.NewGuid().ToString("N"));
+                    Directory.CreateDirectory(DataFolder);
+                    Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataFolder);
+
+                    ms_waServer = ServerHost.Start("http://127.0.0.1:0");
+                    ServerUrl = ServerHost.BaseUrl(ms_waServer);
+
+                    Settings.SyncUrl = ServerUrl;
+                    Settings.Username = "workshop";
+                    Settings.Password = "workshop1";
+
+                    Phone.Init(Devices.Register);
+                    Phone.Start(() => new App());
+                }
+            }
+
+            Screen sScreen = new Screen(TextReader.Null, TextWriter.Null);
+            Phone.Main.Invoke(() => { Phone.Dialogs.Clear(); return NavService.PopToRootAsync(); });
+            sScreen.WaitIdle();
+            return sScreen;
+        }
+
+        /// <summary>Opens pPage on top of the main view, as a feature's menu button would.</summary>
+        public static Screen Open(Func<Page> fnPage)
+        {
+            Screen sScreen = Start();
+            Phone.Main.Invoke(() => NavService.PushAsync(fnPage()));
+            sScreen.WaitIdle();
+            return sScreen;
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using Xunit;
+
+namespace lansavik.WorkshopAssistant.Tests
+{
+    public class StartupTests
+    {
+        [Fact]
+        public void AppStartsOnTheMainScreenWithItsMenuAndToolbar()
+        {
+            var sScreen = AppFixture.Start();
+            string strScreen = sScreen.Render();
+
+            Assert.Contains("(MainView)", strScreen);
+            Assert.Contains("Settings | Sync Now", strScreen);
+            Assert.Contains("Sync status:", strScreen);
+            Assert.Contains("Drawing Viewer", strScreen);
+            Assert.Contains("Job Assistant", strScreen);
+        }
+
+        [Fact]
+        public void BadCommandsAreAnsweredAndTheLoopGoesOn()
+        {
+            var sScreen = AppFixture.Start();
+
+            Assert.Contains("unknown", sScreen.Execute("fly away").ToLowerInvariant());
+            Assert.Contains("no element 99", sScreen.Execute("tap 99"));
+        }
+    }
+}
