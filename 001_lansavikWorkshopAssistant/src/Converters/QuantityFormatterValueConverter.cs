@@ -1,33 +1,9 @@
-using System;
-using System.Globalization;
-using Xamarin.Forms;
-
 namespace lansavik.WorkshopAssistant.Converters
 {
     /// <summary>
-    /// Shows a quantity in the units it is stored in, with thousands separators and at most two decimals;
-    /// a missing value shows as blank.
+    /// Shows a quantity in the units it is stored in (see NumberFormatterValueConverter).
     /// </summary>
-    public class QuantityFormatterValueConverter : IValueConverter
+    public class QuantityFormatterValueConverter : NumberFormatterValueConverter
     {
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            if (value is double dblValue)
-            {
-                return dblValue.ToString("#,##0.##", culture);
-            }
-
-            if (value == null)
-            {
-                return String.Empty;
-            }
-
-            return value;
-        }
-
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            throw new NotSupportedException();
-        }
     }
 }
