@@ -3,6 +3,9 @@
 // document's bytes and its annotations (a JSON array of annotation objects, imported and exported
 // as JSON), the toolbar items' visibility, and raises the events the app handles. The phone adds
 // annotations through AddAnnotation and presses the toolbar's Save button through TapSaveButton.
+// Where the real viewer saves annotations as PDF objects in an incremental update, this one appends
+// them to the saved bytes as one PDF comment line ("%SfPdfViewer-Annotations [JSON]"), and reads
+// that line back as the document's annotations when such a saved document is loaded again.
 using System;
 using System.IO;
 using System.Text;
@@ -20,7 +23,10 @@ namespace Syncfusion.SfPdfViewer.XForms
             propertyChanged: (b, o, n) => { if (n != null) ((SfPdfViewer)b).LoadDocument((Stream)n); });
         public static readonly BindableProperty BookmarkNavigationEnabledProperty = BindableProperty.Create(nameof(BookmarkNavigationEnabled), typeof(bool), typeof(SfPdfViewer), true);
 
+        private const string AnnotationsComment = "\n%SfPdfViewer-Annotations ";
+
         private JArray m_jaAnnotations = new JArray();
+        private byte[] m_abytBody;   // the loaded bytes without a saved annotations comment
 
         public event EventHandler DocumentLoaded;
         public event EventHandler<DocumentSaveInitiatedEventArgs> DocumentSaveInitiated;
@@ -71,6 +77,15 @@ namespace Syncfusion.SfPdfViewer.XForms
                 Document = msCopy.ToArray();
             }
             m_jaAnnotations = new JArray();
+            m_abytBody = Document;
+            string strDocument = Encoding.GetEncoding(28591).GetString(Document);   // Latin-1: one char per byte
+            int intComment = strDocument.LastIndexOf(AnnotationsComment, StringComparison.Ordinal);
+            if (intComment >= 0)
+            {
+                m_abytBody = new byte[intComment];
+                Array.Copy(Document, m_abytBody, intComment);
+                m_jaAnnotations = JArray.Parse(Encoding.UTF8.GetString(Document, intComment + AnnotationsComment.Length, Document.Length - intComment - AnnotationsComment.Length));
+            }
 
             DocumentLoaded?.Invoke(this, EventArgs.Empty);
         }
@@ -86,6 +101,7 @@ namespace Syncfusion.SfPdfViewer.XForms
         public void Unload()
         {
             Document = null;
+            m_abytBody = null;
             m_jaAnnotations = new JArray();
         }
 
@@ -148,10 +164,20 @@ namespace Syncfusion.SfPdfViewer.XForms
             }
         }
 
-        /// <summary>The document as it stands, or null when none is loaded.</summary>
+        /// <summary>The document as it stands, with its annotations, or null when none is loaded.</summary>
         public Stream SaveDocument()
         {
-            return Document == null ? null : new MemoryStream(Document);
+            if (Document == null)
+                return null;
+            MemoryStream msSaved = new MemoryStream();
+            msSaved.Write(m_abytBody, 0, m_abytBody.Length);
+            if (m_jaAnnotations.Count > 0)
+            {
+                byte[] abytComment = Encoding.UTF8.GetBytes(AnnotationsComment + m_jaAnnotations.ToString(Newtonsoft.Json.Formatting.None) + "\n");
+                msSaved.Write(abytComment, 0, abytComment.Length);
+            }
+            msSaved.Position = 0;
+            return msSaved;
         }
 
         /// <summary>

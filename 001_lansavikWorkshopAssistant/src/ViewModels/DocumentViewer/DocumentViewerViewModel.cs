@@ -109,8 +109,9 @@ namespace lansavik.WorkshopAssistant.ViewModels.DocumentViewer
                 using (WebService wsService = await WebService.Create())
                 {
                     // The current PdfDocument bytes are uploaded against the document and revision
-                    // taken from the details the page was opened with.
-                    await wsService.DocumentUpdateAsync(m_ddSelectedDocument.DocumentID, m_ddSelectedDocument.DocumentRevisionID, blnNewRevision, PdfDocument);
+                    // the page holds; the server's answer names the revision now stored, which the
+                    // next save updates.
+                    SelectedDocument = await wsService.DocumentUpdateAsync(m_ddSelectedDocument.DocumentID, m_ddSelectedDocument.DocumentRevisionID, blnNewRevision, PdfDocument);
                 }
                 SetLoadingComplete();
             }
