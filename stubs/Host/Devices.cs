@@ -1,8 +1,9 @@
 // Stand-in for the Android platform classes (002 src/Platform, registered by the activity before the
 // app starts) and the devices behind them: images done with SkiaSharp where Android uses its Bitmap
 // class, the gallery and the camera (a picture named by `photo PATH`), a built-in barcode scanner
-// (`scan CODE`), the camera scanner view, the signature pad (`sign`), the PDF viewer and the
-// carousel, whose renderers would draw them and catch the user's touches.
+// (`scan CODE`), the camera scanner view, the signature pad (`sign`), the PDF viewer, the carousel,
+// the cover flow and pinch-zoom pictures (printed with their sizes), whose renderers would draw them
+// and catch the user's touches.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -185,6 +186,29 @@ namespace lansavik.WorkshopAssistant.Host
             return $"(the next picture taken or picked is {strPath})";
         }
 
+        /// <summary>A picture made from bytes as the renderer would draw it: its size in pixels, or "no picture".</summary>
+        static string Picture(StreamImageSource sis)
+        {
+            using (Stream st = sis.Stream(System.Threading.CancellationToken.None).GetAwaiter().GetResult())
+            {
+                if (st == null) return "no picture";
+                var ms = new MemoryStream();
+                st.CopyTo(ms);
+                using (SKCodec codec = SKCodec.Create(new MemoryStream(ms.ToArray())))
+                    return codec == null ? $"not a picture ({ms.Length} bytes)" : $"picture {codec.Info.Width}x{codec.Info.Height}";
+            }
+        }
+
+        /// <summary>The pictures an item's template shows for it (a carousel's thumbnails).</summary>
+        static string ItemPictures(DataTemplate dt, object o)
+        {
+            object content = dt?.CreateContent();
+            View v = content as View ?? (content as ViewCell)?.View;
+            if (v == null) return "";
+            v.BindingContext = o;
+            return string.Concat(Devices.Descendants(v).OfType<Image>().Where(im => im.Source is StreamImageSource).Select(im => " · " + Picture((StreamImageSource)im.Source)));
+        }
+
         /// <summary>A stroke on the signature pad on screen: a line of handwriting across it, below the strokes already there.</summary>
         static string Sign()
         {
@@ -220,8 +244,19 @@ namespace lansavik.WorkshopAssistant.Host
                     foreach (object o in car.ItemsSource ?? new object[0])
                     {
                         int intIndex = i++;
-                        AddItem("row", $"carousel item {intIndex + 1}{(intIndex == car.SelectedIndex ? " (shown)" : "")}", car.IsEnabled, Do(_ => car.SelectedIndex = intIndex));
+                        AddItem("row", $"carousel item {intIndex + 1}{(intIndex == car.SelectedIndex ? " (shown)" : "")}{ItemPictures(car.ItemTemplate, o)}", car.IsEnabled, Do(_ => car.SelectedIndex = intIndex));
                     }
+                    break;
+                case PanCardView.CoverFlowView cfv:   // a swipe to an item selects it
+                    int j = 0;
+                    foreach (object o in cfv.ItemsSource ?? new object[0])
+                    {
+                        int intIndex = j++;
+                        AddItem("row", $"cover flow item {intIndex + 1}{(intIndex == cfv.SelectedIndex ? " (shown)" : "")}{ItemPictures(cfv.ItemTemplate, o)}", cfv.IsEnabled, Do(_ => cfv.SelectedIndex = intIndex));
+                    }
+                    break;
+                case ContentView cv when cv.Content is Image img && cv.GestureRecognizers.OfType<PinchGestureRecognizer>().Any():
+                    AddItem("image", (img.Source is StreamImageSource sis ? Picture(sis) : "no picture") + " (pinch to zoom)", cv.IsEnabled);
                     break;
                 default:
                     return;

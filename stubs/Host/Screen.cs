@@ -250,7 +250,8 @@ namespace lansavik.WorkshopAssistant.Host
             }
             if (mode != Mode.Inert && e is View v && HasTap(v))
             {
-                AddItem("tap", string.Join(" · ", Texts(v)), TapEnabled(v), SendTapped(v));
+                var lstTexts = Texts(v);   // an icon with no words, or only a count (a badge), is told by its picture
+                AddItem("tap", string.Join(" · ", (lstTexts.All(t => int.TryParse(t, out _)) ? Pictures(v) : new string[0]).Concat(lstTexts)), TapEnabled(v), SendTapped(v));
                 mode = Mode.Inert;
             }
             foreach (var child in ((IElementController)e).LogicalChildren) Walk(child, mode, visited);
@@ -274,7 +275,7 @@ namespace lansavik.WorkshopAssistant.Host
                     Cell c = grp[i];
                     int intGroup = g, intIndex = i;
                     bool blnSelected = lv.SelectedItem != null && Equals(lv.SelectedItem, c.BindingContext);
-                    AddItem("row", string.Join(" · ", CellTexts(c)) + (blnSelected ? " (selected)" : ""), lv.IsEnabled && c.IsEnabled, Do(_ => lv.NotifyRowTapped(intGroup, intIndex, c)));
+                    AddItem("row", string.Join(" · ", CellTexts(c)) + (blnSelected ? " (selected)" : "") + (Marked((c as ViewCell)?.View) ? " (marked)" : ""), lv.IsEnabled && c.IsEnabled, Do(_ => lv.NotifyRowTapped(intGroup, intIndex, c)));
                     if (c is ViewCell vc) Walk(vc.View, Mode.Row, visited);
                     foreach (var mi in c.ContextActions) AddItem("menu", mi.Text, mi.IsEnabled, Do(_ => ((IMenuItemController)mi).Activate()));
                 }
@@ -345,6 +346,31 @@ namespace lansavik.WorkshopAssistant.Host
             string strSel = p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count ? p.Items[p.SelectedIndex] : "(none)";
             string strMore = p.Items.Count > 12 ? $" | ... {p.Items.Count - 12} more" : "";
             return $"{(string.IsNullOrEmpty(p.Title) ? "" : p.Title + ": ")}{strSel}  [{string.Join(" | ", p.Items.Take(12))}{strMore}]";
+        }
+
+        /// <summary>A row the app colours as picked (its style's key names it Selected), as its multi-select lists do: printed "(marked)".</summary>
+        static bool Marked(View v) => v?.Style != null && StyleKey(Application.Current?.Resources, v.Style) is string k && k.Contains("Selected");
+
+        static string StyleKey(ResourceDictionary rd, Style st) =>
+            rd == null ? null : rd.FirstOrDefault(kv => kv.Value == st).Key ?? rd.MergedDictionaries.Select(m => StyleKey(m, st)).FirstOrDefault(k => k != null);
+
+        /// <summary>The app's own pictures (embedded resources) in a tappable area, by name.</summary>
+        static IEnumerable<string> Pictures(Element e) =>
+            e is Image img && img.IsVisible ? (ResourceName(img.Source) is string s && s.Length > 0 ? new[] { "image " + s } : new string[0])
+            : e is VisualElement ve && !ve.IsVisible ? new string[0] : ((IElementController)e).LogicalChildren.SelectMany(Pictures);
+
+        /// <summary>ImageSource.FromResource keeps the resource name only in its loader's closure: found there, without its namespace.</summary>
+        static string ResourceName(ImageSource src, object target = null, int depth = 0)
+        {
+            target = target ?? (src as StreamImageSource)?.Stream?.Target;
+            if (target == null || depth > 2) return null;
+            foreach (var fi in target.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+            {
+                object v = fi.GetValue(target);
+                if (v is string s && s.Contains(".Resources.")) return s.Substring(s.IndexOf(".Resources.") + 11);
+                if (v is Delegate d && d.Target != null && ResourceName(null, d.Target, depth + 1) is string r) return r;
+            }
+            return null;
         }
 
         static string ImageName(ImageSource src) => src is FileImageSource f ? f.File : src is UriImageSource u ? u.Uri?.ToString() : "";

@@ -631,11 +631,15 @@ namespace WorkshopServer
 
         public List<Delivery> Deliveries(bool completed) => m_deliveries.Values.Select(r => r.Header).Where(d => IsCompleted(d) == completed).ToList();
 
-        /// <summary>Upserts by the client's ID. A new note named by its type's auto-name mask gets the mask's # digits filled.</summary>
+        /// <summary>Upserts by the client's ID; a process or destination location the server lacks is refused. A new note named by its type's auto-name mask gets the mask's # digits filled.</summary>
         public Delivery SaveDelivery(Delivery d)
         {
             if (d == null || d.ID == Guid.Empty)
                 throw ApiException.Bad("A delivery with an ID is required.");
+            if (!Seed.Processes.Any(p => p.ID == d.ProcessID))
+                throw ApiException.Bad($"Process {d.ProcessID} was not found.");
+            if (!Seed.ItemLocations.Any(l => l.ID == d.DestLocationID))
+                throw ApiException.Bad($"Item location {d.DestLocationID} was not found.");
             d.Name ??= "";
             d.Description ??= "";
             d.Notes ??= "";

@@ -169,11 +169,8 @@ namespace lansavik.WorkshopAssistant.Server
         {
             if (ms_tSyncTimer == null)
             {
-                ms_tSyncTimer = new Timer(ms_tSyncTimer_Timeout, null, 0, SYNC_INTERVAL);
-                // The event is created after the timer. A timer tick that comes first only adds
-                // flags, and those flags are still pending when the loop starts and the next Set
-                // wakes it.
                 ms_areTriggerSync = new AutoResetEvent(false);
+                ms_tSyncTimer = new Timer(ms_tSyncTimer_Timeout, null, 0, SYNC_INTERVAL);
 
                 // The loop never returns, so it keeps one thread-pool thread for the life of the
                 // app.
@@ -1257,7 +1254,7 @@ namespace lansavik.WorkshopAssistant.Server
             // Put all Loadings that have been closed into a list because they need removing
             foreach (Loading lLoading in Database.Database.Loadings)
             {
-                if (!dicDownloadedLoadings.ContainsKey(lLoading.ID))
+                if (!dicDownloadedLoadings.ContainsKey(lLoading.ID) && (lLoading.Uploaded || lLoading.Deleted))
                 {
                     lstToRemove.Add(lLoading);
                     lstToRemoveIDs.Add(lLoading.ID);

@@ -17,7 +17,6 @@ namespace lansavik.WorkshopAssistant.Server
         private static WebService ms_wsInstance;
         private static SemaphoreSlim ms_ssCreationSemaphore = new SemaphoreSlim(1);
         private static int          ms_intInstanceCount     = 0;
-                bool                m_blnDisposed           = false;
 
         /// <summary>
         /// Password may be empty but not null, whereas the URL and username must be non-empty.
@@ -161,18 +160,13 @@ namespace lansavik.WorkshopAssistant.Server
         }
 
         /// <summary>
-        /// Guarded so a second Dispose on the same handle cannot decrement the shared count twice.
+        /// Every holder gets the same shared instance, so each Dispose releases one holder's count.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
-            if (!m_blnDisposed)
+            if (disposing)
             {
-                if (disposing)
-                {
-                    ReleaseWebService();
-                }
-
-                m_blnDisposed = true;
+                ReleaseWebService();
             }
         }
 

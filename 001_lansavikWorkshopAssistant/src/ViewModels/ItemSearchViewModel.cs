@@ -199,7 +199,7 @@ namespace lansavik.WorkshopAssistant.ViewModels
 				{
 					var results = await ws.SearchItems(
 						m_intDestinationProcessID,
-						FilterSelectedProcess?.ID,
+						FilterSelectedProcessExact?.ID,
 						FilterSelectedContractExact?.ID,
 						null,
 						FilterSelectedPhaseExact?.ID,

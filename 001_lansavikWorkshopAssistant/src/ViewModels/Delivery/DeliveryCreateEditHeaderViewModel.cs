@@ -368,6 +368,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.Delivery
             // The user's facility is the fallback source, and the default destination for new
             // notes.
             Facility fUser = Facility.GetByID(SyncManager.UserFacilityID);
+            this.Employees = DataTools.SortEmployees(DataTools.FilterEmployees(Database.Database.Employees));
 
             if (initData is Database.Models.Delivery dDelivery)
             {
@@ -405,8 +406,6 @@ namespace lansavik.WorkshopAssistant.ViewModels.Delivery
                 // erection or off-site type clears it again.
                 this.DestFacility = fUser;
             }
-
-            this.Employees = DataTools.SortEmployees(DataTools.FilterEmployees(Database.Database.Employees));
         }
 
         /// <summary>Cancel command</summary>

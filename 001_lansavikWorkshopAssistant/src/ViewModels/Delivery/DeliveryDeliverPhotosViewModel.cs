@@ -164,6 +164,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.Delivery
                 // The bytes are dropped before removal so the removed photo no longer holds the
                 // image data.
                 this.SelectedPhoto.PhotoBytes = null;
+                Database.Database.DeliveryPhotos.Remove(this.SelectedPhoto);
                 this.Delivery.DeliveryPhotos.Remove(this.SelectedPhoto);
                 Database.Database.Deliveries.Save();
             }

@@ -162,6 +162,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.Delivery
                 // The photo bytes are cleared before removal, so other holders of this object no
                 // longer see the image data.
                 this.SelectedPhoto.PhotoBytes = null;
+                DeliveryPhotos.Remove(this.SelectedPhoto);
                 this.Delivery.DeliveryPhotos.Remove(this.SelectedPhoto);
                 this.Delivery.Uploaded = false;
 

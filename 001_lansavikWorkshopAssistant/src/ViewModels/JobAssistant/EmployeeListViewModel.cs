@@ -141,8 +141,6 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                 {
                     if (stConfig.ProcessID != null)
                     {
-                        // Processes is never filled in this class and stays null, so this loop
-                        // only runs once that has changed.
                         foreach (Process prProcess in this.Processes)
                         {
                             if (prProcess.ID == stConfig.ProcessID.Value)
@@ -269,6 +267,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                 eOldEmployee = this.SelectedEmployee;
 
                 SetLoadingRunning("Loading Employees...");
+                this.Processes = DataTools.SortProcesses(DataTools.FilterProcesses(Database.Database.Processes));
 
                 // Employees are synced from the server into the local database, then read back
                 // from there, filtered and sorted.
