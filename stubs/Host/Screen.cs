@@ -373,7 +373,7 @@ namespace lansavik.WorkshopAssistant.Host
             return null;
         }
 
-        static string ImageName(ImageSource src) => src is FileImageSource f ? f.File : src is UriImageSource u ? u.Uri?.ToString() : "";
+        static string ImageName(ImageSource src) => src is FileImageSource f ? f.File : src is UriImageSource u ? u.Uri?.ToString() : ResourceName(src) ?? "";
 
         static bool HasTap(View v) => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
 

@@ -15,6 +15,9 @@ namespace lansavik.WorkshopAssistant.Tests
             Assert.Contains("Sync status:", strScreen);
             Assert.Contains("Drawing Viewer", strScreen);
             Assert.Contains("Job Assistant", strScreen);
+            // The licence stand-in refuses, so the feature buttons show their disabled look.
+            Assert.Contains("MainMenuDrawingViewerDisabled.png", strScreen);
+            Assert.Contains("MainMenuJobAssistantDisabled.png", strScreen);
         }
 
         [Fact]
