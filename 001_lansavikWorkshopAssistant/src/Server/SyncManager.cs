@@ -879,7 +879,7 @@ namespace lansavik.WorkshopAssistant.Server
             // Put all Deliveries that have been closed into a list because they need removing
             foreach (Delivery dDelivery in Database.Database.Deliveries)
             {
-                if (!dicDownloadedDeliveries.ContainsKey(dDelivery.ID))
+                if (!dicDownloadedDeliveries.ContainsKey(dDelivery.ID) && (dDelivery.Uploaded || dDelivery.Deleted))
                 {
                     lstToRemove.Add(dDelivery);
                     lstToRemoveIDs.Add(dDelivery.ID);
