@@ -17,47 +17,13 @@ namespace lansavik.WorkshopAssistant.Controls
         private Button butRightRemoveMultiple;
 
         /// <summary>
-        /// Row for column display mode MEMBER: quantity, mark name, bundle, contract and process,
-        /// with a separator line below.
+        /// Row for column display mode MEMBER: the PHASE row's layout (quantity, mark name, ...,
+        /// contract and process, with a separator line below) with the bundle in the third column.
         /// </summary>
         private Cell CreateMemberItemCell()
         {
-            var cell = new MultiSelectViewCell();
-
-            var grid = new Grid();
-            grid.SetBinding(VisualElement.StyleProperty, "CurrentStyle");
-            grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-            grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1) });
-            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
-            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
-            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
-            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
-
-            var quantityLabel = CreateItemLabel("Quantity", 0);
-            quantityLabel.SetDynamicResource(VisualElement.WidthRequestProperty, "JobSelectorQtyWidth");
-            quantityLabel.Margin = new Thickness(5, 0, 0, 0);
-            grid.Children.Add(quantityLabel);
-
-            grid.Children.Add(CreateItemLabel("MarkName", 1));
-            grid.Children.Add(CreateItemLabel("Bundle", 2));
-            grid.Children.Add(CreateItemLabel("ContractName", 3));
-
-            var processLabel = CreateItemLabel("ProcessName", 4);
-            processLabel.Margin = new Thickness(0, 0, 5, 0);
-            grid.Children.Add(processLabel);
-
-            var separator = new BoxView
-            {
-                HorizontalOptions = LayoutOptions.FillAndExpand,
-                Style = FindStyle("ListSeparatorStyle")
-            };
-            Grid.SetRow(separator, 1);
-            Grid.SetColumn(separator, 0);
-            Grid.SetColumnSpan(separator, 5);
-            grid.Children.Add(separator);
-
-            cell.View = grid;
+            var cell = (ViewCell)LoadDataTemplate();
+            ((Grid)cell.View).Children[2].SetBinding(Label.TextProperty, "Bundle");
             return cell;
         }
 
