@@ -53,6 +53,9 @@ namespace lansavik.WorkshopAssistant.Tests
             return sScreen;
         }
 
+        /// <summary>A name no earlier test or run has used: strJob and a short random suffix.</summary>
+        public static string NewName(string strJob) => strJob + " " + Guid.NewGuid().ToString("N").Substring(0, 8);
+
         /// <summary>Opens pPage on top of the main view, as a feature's menu button would.</summary>
         public static Screen Open(Func<Page> fnPage)
         {

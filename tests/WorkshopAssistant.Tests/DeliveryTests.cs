@@ -26,12 +26,20 @@ namespace lansavik.WorkshopAssistant.Tests
             return AppFixture.Open(() => new DeliveryListView());
         }
 
-        static string NewName(string strJob) => strJob + " " + Guid.NewGuid().ToString("N").Substring(0, 8);
-
         static string SeedPhoto(string strName) => Path.Combine(Path.GetDirectoryName(ServerHost.DefaultSeedPath), strName);
 
         /// <summary>The field under a form label (the header form lists each label before its field).</summary>
         static int Below(Screen s, string strLabel) => s.Find(strLabel, "label") + 1;
+
+        /// <summary>A new note saved from the header form (FillHeader), once it has reached the server.</summary>
+        static Guid SaveNewNote(Screen s, string strName)
+        {
+            FillHeader(s, strName);
+            s.Execute($"tap {s.Find("Save & Return", "button")}");
+            Guid gID = LocalID(strName);
+            WaitFor(() => ServerNote(gID) != null, "the new note did not reach the server");
+            return gID;
+        }
 
         /// <summary>Create New, then an Erection Site note for Riverside Site by road: the screen ends on the header form.</summary>
         static void FillHeader(Screen s, string strName)
@@ -68,7 +76,7 @@ namespace lansavik.WorkshopAssistant.Tests
         [Fact]
         public void J12_ListsTheServersNotesFiltersThemAndOpensOne()
         {
-            string strTag = NewName("J12");
+            string strTag = AppFixture.NewName("J12");
             Guid gOne = Guid.NewGuid(), gTwo = Guid.NewGuid();
             OnServer(st =>
             {
@@ -121,7 +129,7 @@ namespace lansavik.WorkshopAssistant.Tests
         [Fact]
         public void J13_CreatesANoteAndEditsItsHeader()
         {
-            string strName = NewName("J13");
+            string strName = AppFixture.NewName("J13");
             Screen s = OpenList();
             FillHeader(s, strName);
             s.Execute($"type {Below(s, "Description:")} Beams for span 1");
@@ -165,7 +173,7 @@ namespace lansavik.WorkshopAssistant.Tests
         [Fact]
         public void J14_AddsItemsByBarcodeScanAndSearchThenChangesAndRemovesThem()
         {
-            string strName = NewName("J14");
+            string strName = AppFixture.NewName("J14");
             Screen s = OpenList();
             FillHeader(s, strName);
             Assert.Contains("(DeliveryEditItemsView)", s.Execute($"tap {s.Find("Edit Items >", "button")}"));
@@ -203,7 +211,7 @@ namespace lansavik.WorkshopAssistant.Tests
         [Fact]
         public void J14_UnknownBarcodesAreRefusedOrMarkedOnTheItem()
         {
-            string strName = NewName("J14 bad");
+            string strName = AppFixture.NewName("J14 bad");
             Screen s = OpenList();
             FillHeader(s, strName);
             s.Execute($"tap {s.Find("Edit Items >", "button")}");
@@ -222,7 +230,7 @@ namespace lansavik.WorkshopAssistant.Tests
         [Fact]
         public void J15_AttachesAndDeletesPhotosWhileEditing()
         {
-            string strName = NewName("J15");
+            string strName = AppFixture.NewName("J15");
             Screen s = OpenList();
             FillHeader(s, strName);
             s.Execute($"tap {s.Find("Edit Items >", "button")}");
@@ -249,7 +257,7 @@ namespace lansavik.WorkshopAssistant.Tests
         [Fact]
         public void J16_DeliversWithPhotosAndTheRecipientsSignature()
         {
-            string strName = NewName("J16");
+            string strName = AppFixture.NewName("J16");
             Screen s = OpenList();
             FillHeader(s, strName);
             s.Execute($"tap {s.Find("Edit Items >", "button")}");
@@ -288,12 +296,9 @@ namespace lansavik.WorkshopAssistant.Tests
         [Fact]
         public void J17_DeletesANote()
         {
-            string strName = NewName("J17");
+            string strName = AppFixture.NewName("J17");
             Screen s = OpenList();
-            FillHeader(s, strName);
-            s.Execute($"tap {s.Find("Save & Return", "button")}");
-            Guid gID = LocalID(strName);
-            WaitFor(() => ServerNote(gID) != null, "the new note did not reach the server");
+            Guid gID = SaveNewNote(s, strName);
 
             s.Execute($"tap {s.Find(strName, "row") + 2}");
             Assert.Equal(("Delete Delivery", "Are you sure you want to delete this delivery?"), (s.Dialog.Title, s.Dialog.Message));
@@ -305,12 +310,9 @@ namespace lansavik.WorkshopAssistant.Tests
         [Fact]
         public void Sync_AServerRefusalIsShownOnTheNote()
         {
-            string strName = NewName("Sync error");
+            string strName = AppFixture.NewName("Sync error");
             Screen s = OpenList();
-            FillHeader(s, strName);
-            s.Execute($"tap {s.Find("Save & Return", "button")}");
-            Guid gID = LocalID(strName);
-            WaitFor(() => ServerNote(gID) != null, "the new note did not reach the server");
+            Guid gID = SaveNewNote(s, strName);
 
             // a note the server no longer takes (its process is unknown there) keeps the server's answer
             Phone.Main.Invoke(() =>

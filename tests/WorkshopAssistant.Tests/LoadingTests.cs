@@ -26,8 +26,6 @@ namespace lansavik.WorkshopAssistant.Tests
             return AppFixture.Open(() => new LoadingListView());
         }
 
-        static string NewName(string strJob) => strJob + " " + Guid.NewGuid().ToString("N").Substring(0, 8);
-
         /// <summary>Create New, the header filled in, "Edit Items >": the screen ends on the load's item page.</summary>
         static Guid CreateLoad(Screen s, string strName, string strEmployee, string strTrailer, params string[] astrBarcodes)
         {
@@ -77,7 +75,7 @@ namespace lansavik.WorkshopAssistant.Tests
         [Fact]
         public void J18_ListsTheServersLoadsFiltersThemAndOpensOne()
         {
-            string strTag = NewName("J18");
+            string strTag = AppFixture.NewName("J18");
             Guid gOne = Guid.NewGuid(), gTwo = Guid.NewGuid();
             OnServer(st =>
             {
@@ -127,7 +125,7 @@ namespace lansavik.WorkshopAssistant.Tests
         public void J19_SaveWaitsForEmployeeAndTrailer_ThenTheLoadAndItsEditedHeaderReachTheServer()
         {
             Screen s = OpenList();
-            string strName = NewName("J19");
+            string strName = AppFixture.NewName("J19");
             s.Execute($"tap {s.Find("Create New", "button")}");
             s.Execute($"type {s.Find("\"\"", "entry")} {strName}");
             string strScreen = s.Execute($"pick {s.Find("Alice Fitter", "picker")} Bob Welder");
@@ -160,7 +158,7 @@ namespace lansavik.WorkshopAssistant.Tests
         public void J20_ItemsAddedByBarcodeScanAndSearch_ChangedAndRemoved_AreWhatTheServerHolds()
         {
             Screen s = OpenList();
-            Guid gID = CreateLoad(s, NewName("J20"), "Bob Welder", "Flatbed T1", "c1002q1");
+            Guid gID = CreateLoad(s, AppFixture.NewName("J20"), "Bob Welder", "Flatbed T1", "c1002q1");
             Assert.Contains("(EnterQuantity)", AddBarcode(s, "C1001Q5"));   // more than one on the label: how many are loaded?
             s.Execute($"tap {s.Find("3", "button")}");
             s.Execute($"tap {s.Find("OK", "button")}");
@@ -191,7 +189,7 @@ namespace lansavik.WorkshopAssistant.Tests
         public void J21_CompletingAsksFirst_ThenTheLoadIsCompletedWithItsItemsOnTheServerAndLeavesTheList()
         {
             Screen s = OpenList();
-            string strName = NewName("J21");
+            string strName = AppFixture.NewName("J21");
             Guid gID = CreateLoad(s, strName, "Carl Painter", "Low-loader T2", "C1004Q1", "C1005Q1");
             s.Execute($"tap {s.Find("< Back", "button")}");
             s.Execute($"tap {s.Find("Complete", "button")}");
@@ -213,7 +211,7 @@ namespace lansavik.WorkshopAssistant.Tests
         public void J22_DeletingAsksFirst_ThenTheLoadLeavesTheListAndTheServer()
         {
             Screen s = OpenList();
-            string strName = NewName("J22");
+            string strName = AppFixture.NewName("J22");
             Guid gID = CreateLoad(s, strName, "Alice Fitter", "Flatbed T1", "C1002Q1", "C1003Q1");
             WaitFor(() => Holds(ServerItems(gID), (1002, 1), (1003, 1)), "the load did not reach the server");
             s.Execute($"tap {s.Find("< Back", "button")}");
@@ -234,7 +232,7 @@ namespace lansavik.WorkshopAssistant.Tests
         public void AnUnreadableBarcodeIsRefusedAndAddsNothing()
         {
             Screen s = OpenList();
-            CreateLoad(s, NewName("Bad barcode"), "Bob Welder", "Flatbed T1");
+            CreateLoad(s, AppFixture.NewName("Bad barcode"), "Bob Welder", "Flatbed T1");
             AddBarcode(s, "W201");
             Assert.Equal(("Barcode Error", "This barcode structure was not understood."), (s.Dialog?.Title, s.Dialog?.Message));
             s.Answer("OK");
@@ -245,7 +243,7 @@ namespace lansavik.WorkshopAssistant.Tests
         public void ALoadCompletedWhileTheServerIsUnreachableIsSentOnceItIsBack()
         {
             Screen s = OpenList();
-            string strName = NewName("Offline"), strUrl = Settings.SyncUrl;
+            string strName = AppFixture.NewName("Offline"), strUrl = Settings.SyncUrl;
             Guid gID;
             WaitFor(() => SyncManager.State != SyncManager.SyncState.Syncing, "a sync is still running");
             try
@@ -274,7 +272,7 @@ namespace lansavik.WorkshopAssistant.Tests
         public void ALoadSavedWhileASyncPassRunsIsKeptAndSentByTheNextPass()
         {
             Screen s = OpenList();
-            string strFirst = NewName("Synced"), strSecond = NewName("Saved meanwhile");
+            string strFirst = AppFixture.NewName("Synced"), strSecond = AppFixture.NewName("Saved meanwhile");
             CreateLoad(s, strFirst, "Bob Welder", "Flatbed T1");
             s.Execute($"tap {s.Find("< Back", "button")}");
             s.Execute($"tap {s.Find("< Back", "button")}");
