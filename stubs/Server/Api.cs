@@ -1,6 +1,7 @@
 // Stand-in for the workshop's REST server: the endpoints the app calls through SyveTro.WebService, and no others.
-// JSON goes through Newtonsoft.Json with default settings, as the client reads and writes it; every request but
-// authentication needs a session opened under its ClientGuid header; errors are {"Code":…,"Error":"…"}.
+// JSON goes through Newtonsoft.Json with default settings, as the client reads and writes it; every request to an
+// endpoint but authentication needs a session opened under its ClientGuid header; errors are {"Code":…,"Error":"…"}.
+// A path that is no endpoint is answered 404 with no body, as a web server answers a wrong address.
 using System.Globalization;
 using System.Text;
 using Newtonsoft.Json;
@@ -26,7 +27,7 @@ namespace WorkshopServer
             {
                 try
                 {
-                    if (!c.Request.Path.StartsWithSegments("/api/authentication"))
+                    if (c.GetEndpoint() != null && !c.Request.Path.StartsWithSegments("/api/authentication"))
                         lock (s.Sync) s.CheckSession(c.Request.Headers["ClientGuid"]);
                     await next(c);
                 }
@@ -191,11 +192,6 @@ namespace WorkshopServer
                 ? s.SearchItemsBarcode(c.Request.Query["Barcode"], Int(c, "Limit"))
                 : s.SearchItems(Int(c, "HasProcessID"), Int(c, "ProcessID"), Int(c, "ContractID"), Int(c, "WorkOrderID"), Int(c, "PhaseID"),
                     Int(c, "LotID"), Int(c, "BundleID"), Int(c, "ItemLocationID"), c.Request.Query["Name"], Int(c, "Limit"))));
-
-            app.MapFallback("{*path}", (HttpContext c) =>
-            {
-                throw new ApiException(404, ApiExceptionErrorCode.Unknown, $"There is no endpoint {c.Request.Method} {c.Request.Path}.");
-            });
         }
 
         static Task Error(HttpContext c, int status, ApiExceptionErrorCode code, string message)

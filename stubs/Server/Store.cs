@@ -604,7 +604,7 @@ namespace WorkshopServer
                 .Where(x => x.st != null).Select(x => ItemResult(x.it, x.st)).Take(limit ?? int.MaxValue).ToList();
         }
 
-        /// <summary>Fills a delivery or loading item from the item its barcode names (C…, with Q… as the quantity).</summary>
+        /// <summary>Fills a delivery or loading item from the item its barcode names (C…); its quantity is the one the client sent, else the barcode's Q….</summary>
         void ResolveBarcode<T>(T target, string barcode, Func<T, double?> quantityOf, Action<T, double?> setQuantity,
             Action<T, bool, string> setResult)
         {
@@ -615,7 +615,7 @@ namespace WorkshopServer
                 setResult(target, false, pwoc == null ? $"Barcode '{barcode}' names no item." : $"Item C{pwoc} was not found.");
                 return;
             }
-            double? quantity = Code(barcode, RxQ) ?? quantityOf(target) ?? it.Quantity;
+            double? quantity = quantityOf(target) ?? Code(barcode, RxQ) ?? it.Quantity;
             JsonConvert.PopulateObject(JsonConvert.SerializeObject(ItemResult(it, CurrentStep(it))), target);
             setQuantity(target, quantity);
             setResult(target, true, null);

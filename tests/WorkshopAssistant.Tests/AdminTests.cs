@@ -250,19 +250,23 @@ namespace lansavik.WorkshopAssistant.Tests
         }
 
         [Fact]
-        public void AnUnreachableServerShowsAsTheSyncsErrorStatus()
+        public void AnUnreachableServerOrAWrongPathShowsAsTheSyncsErrorStatus()
         {
             var s = AppFixture.Start();
             string strUrl = Settings.SyncUrl, strUser = Settings.Username, strPassword = Settings.Password;
             try
             {
-                s.Execute("toolbar Settings");
-                s.Execute($"type {Field(s, "Sync URL")} http://127.0.0.1:1");
-                s.Execute("back");
+                foreach (var (strBadUrl, strStatus) in new[] { ("http://127.0.0.1:1", "Connection refused (127.0.0.1:1)"),
+                    (strUrl + "/nowhere/", "Server was not found at the configured address; check your sync URL (HTTP response: NotFound).") })
+                {
+                    s.Execute("toolbar Settings");
+                    s.Execute($"type {Field(s, "Sync URL")} {strBadUrl}");
+                    s.Execute("back");
 
-                Assert.Equal("Sync status: Connection refused (127.0.0.1:1)", SyncNow(s));
-                Assert.Equal(Server.SyncManager.SyncState.Errored, Server.SyncManager.State);
-                Assert.Contains("(MainView)", s.Render());
+                    Assert.Equal("Sync status: " + strStatus, SyncNow(s));
+                    Assert.Equal(Server.SyncManager.SyncState.Errored, Server.SyncManager.State);
+                    Assert.Contains("(MainView)", s.Render());
+                }
             }
             finally
             {

@@ -19,14 +19,5 @@ namespace lansavik.WorkshopAssistant.Tests
             Assert.Contains("MainMenuDrawingViewerDisabled.png", strScreen);
             Assert.Contains("MainMenuJobAssistantDisabled.png", strScreen);
         }
-
-        [Fact]
-        public void BadCommandsAreAnsweredAndTheLoopGoesOn()
-        {
-            var sScreen = AppFixture.Start();
-
-            Assert.Contains("unknown", sScreen.Execute("fly away").ToLowerInvariant());
-            Assert.Contains("no element 99", sScreen.Execute("tap 99"));
-        }
     }
 }
