@@ -807,8 +807,9 @@ namespace lansavik.WorkshopAssistant.Server
                 OnMainThread(() =>
                 {
                     dDelivery.RowVersion = lngNewRowVersion;
+                    // The items and photos the server answered for were marked uploaded as they were
+                    // updated; an item added while this pass ran stays pending for the next.
                     dDelivery.SyncPhotosFromWebService(lstDeliveryPhotos);
-                    dDelivery.MarkChildrenUploaded();
                 });
 
                 // The note is submitted only after its items and photos have been accepted. If the
@@ -1184,8 +1185,9 @@ namespace lansavik.WorkshopAssistant.Server
                 OnMainThread(() =>
                 {
                     lLoading.RowVersion = lngNewRowVersion;
+                    // Marks the items the server answered for uploaded; one added while this pass
+                    // ran stays pending for the next.
                     lLoading.SyncItemsFromWebService(lstLoadingItems);
-                    lLoading.MarkChildrenUploaded();
                 });
                 
                 // The loading is submitted only after its items have been accepted. If the submit
