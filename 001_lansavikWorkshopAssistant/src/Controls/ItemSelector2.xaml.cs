@@ -988,9 +988,10 @@ namespace lansavik.WorkshopAssistant.Controls
             CurrentPage = 0;
             m_ocPages.Clear();
 
-            // Clear out all of the items
+            // Clear out all of the items, and the row that was chosen among them
             m_ocLeftItems.Clear();
             lvLeftItems.ItemsSource = null;
+            lvLeftItems.SelectedItem = null;
 
             // Now loop through and load all of the new entries.
             if (m_ocItemsSource != null)
@@ -1019,9 +1020,10 @@ namespace lansavik.WorkshopAssistant.Controls
                 }
             }
             // The groups were replaced, so any previously reported single selection no longer
-            // refers to a displayed group.
+            // refers to a displayed group, and nothing is chosen to add.
             LeftSelectedJobGroup = null;
             RedistributeItems();
+            UpdateButtonStates();
         }
 
         //=========================================

@@ -332,8 +332,8 @@ namespace lansavik.WorkshopAssistant.Database.Models
         }
 
         /// <summary>
-        /// Copies the fields directly so no change notifications fire on the new job; Length,
-        /// StartTime and Selected are not copied and stay at their defaults.
+        /// Copies the fields directly so no change notifications fire on the new job; StartTime
+        /// and Selected are not copied and stay at their defaults.
         /// </summary>
         public Job Duplicate()
         {
@@ -348,6 +348,7 @@ namespace lansavik.WorkshopAssistant.Database.Models
                 m_strProcessName = m_strProcessName,
                 m_strDescription = m_strDescription,
                 m_strNotes = m_strNotes,
+                m_dblLength = m_dblLength,
 
                 m_intProductionWorkOrderContractID = m_intProductionWorkOrderContractID,
                 m_intProductionWorkOrderID = m_intProductionWorkOrderID,

@@ -347,6 +347,9 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
         {
             int intQty, intProcessID;
 
+            // The jobs are listed as the server gave them; the selector takes off what is selected.
+            JobsSource = new ObservableCollection<Job>(lstJobs);
+
             // Adjust quantity for already selected jobs.
             foreach (Job jToReduce in lstJobs)
             {
@@ -368,10 +371,13 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                 {
                     if (jCurrJob.Quantity > 0 && jCurrJob.ProcessID == intProcessID)
                     {
-                        foreach (Job jCurrSelected in SelectedJobs)
+                        foreach (Job jCurrSelected in SelectedJobs.ToList())
                         {
                             if (jCurrSelected.Match(jCurrJob))
                             {
+                                // The selector follows the selection only by its collection's
+                                // changes, so the job is taken out and put back with its new quantity.
+                                SelectedJobs.Remove(jCurrSelected);
                                 // With a cap, only what remains of the cap is moved. For example,
                                 // a cap of 5 against a job of 8 moves 5 and leaves 3 listed.
                                 if (intMaxQuantity > 0)
@@ -386,6 +392,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                                     jCurrSelected.Quantity += jCurrJob.Quantity;
                                     jCurrJob.Quantity = 0;
                                 }
+                                SelectedJobs.Add(jCurrSelected);
                             }
                             if (jCurrJob.Quantity == 0) break;
                             // The cap is used up, so no further quantity can be moved into this or
@@ -414,7 +421,6 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                     } // End if
                 } // End foreach
             }
-            JobsSource = new ObservableCollection<Job>(lstJobs);
         } // End method ProcessScanJobs
 
 
@@ -465,12 +471,15 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                     wojrResult = await wsService.JobsGetFromWorkOrderBarcode(strBarcode, DataTools.GetProcessFilterList());
                 }
                 List<Job> lstJobs = Job.LoadListFromWebService(wojrResult.Jobs);
+                // What is left of each job once the jobs already selected are taken off.
+                List<Job> lstLeft = lstJobs.Select(jCurr => jCurr.Duplicate()).ToList();
+                RemoveAlreadySelectedJobs(lstLeft, -1);
                 int intMaxQuantity;
                 int? intQuantity;
                 switch (wojrResult.Usage)
                 {
                     case ItemUsageEnum.PromptForQuantityIfMultiple:
-                        intMaxQuantity = GetMaxSelectableJobs(lstJobs);
+                        intMaxQuantity = GetMaxSelectableJobs(lstLeft);
                         // The user is asked for a quantity only when more than one item can be
                         // taken; a cancelled prompt leaves everything unchanged.
                         if (intMaxQuantity > 1)
@@ -484,7 +493,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                     case ItemUsageEnum.PromptForQuantityAlways:
                         // Here the quantity prompt is bounded by the total across every process,
                         // not just the current one.
-                        intMaxQuantity = GetTotalQuantity(lstJobs);
+                        intMaxQuantity = GetTotalQuantity(lstLeft);
                         intQuantity = await EnterQuantity.Invoke(intMaxQuantity);
                         if (!intQuantity.HasValue) return;
                         ProcessScanJobs(lstJobs, intQuantity.Value);
@@ -568,16 +577,11 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
         } // End method PopulateJobs
 
 
-        /// <summary>Called to set the Jobs Source.</summary>
-        /// <param name="lstJobs">The jobs to display.</param>
-        /// <returns>The remaining quantity for the current process.</returns>
-        private int SetJobsSource(List<Job> lstJobs)
+        /// <summary>Called to set the Jobs Source; the selector takes off what is already selected.</summary>
+        /// <param name="lstJobs">The jobs to display, with the quantities the server gave.</param>
+        private void SetJobsSource(List<Job> lstJobs)
         {
-            // The remaining count is based only on an explicit CurrentProcess, not on the stored
-            // selector process that GetProcessID falls back on.
-            int intCount = RemoveAlreadySelectedJobs(lstJobs, CurrentProcess != null ? CurrentProcess.ID : -1);
             JobsSource = new ObservableCollection<Job>(lstJobs);
-            return intCount;
         } // End method SetJobsSource
         #endregion Private Methods
         #region InitData

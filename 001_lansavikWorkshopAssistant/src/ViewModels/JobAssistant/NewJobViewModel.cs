@@ -336,12 +336,15 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
         }
 
         /// <summary>
-        /// Scanned quantities are first reduced by what is already selected, then only jobs for the
+        /// The jobs are listed as the server gave them (the selector takes off what is selected),
+        /// then their quantities are reduced by what is already selected and only jobs for the
         /// current process are added automatically. intMaxQuantity is the limit still left to add
         /// across the list.
         /// </summary>
         private void ProcessScanJobs(List<Job> lstJobs, Int32? intMaxQuantity = null)
         {
+            this.JobsSource = new ObservableCollection<Job>(lstJobs);
+
             foreach (Job jbScannedJobs in lstJobs)
             {
                 foreach (Job jbSelected in this.SelectedJobs)
@@ -365,8 +368,6 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                     }
                 }
             }
-
-            this.JobsSource = new ObservableCollection<Job>(lstJobs);
         }
 
         private Int32 GetMaxSelectableJobs(List<Job> lstJobs)
@@ -408,10 +409,13 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
         private Int32? AddJob(Job jJob, Int32? intQuantity)
         {
             Int32 intSelectedJobQuantity;
-            foreach (Job jbSelected in this.SelectedJobs)
+            foreach (Job jbSelected in this.SelectedJobs.ToList())
             {
                 if (jbSelected.Match(jJob))
                 {
+                    // The selector follows the selection only by its collection's changes, so the
+                    // job is taken out and put back with its new quantity.
+                    this.SelectedJobs.Remove(jbSelected);
                     if (intQuantity != null && intQuantity.Value > 0)
                     {
                         intSelectedJobQuantity = Math.Min(intQuantity.Value, jJob.Quantity);
@@ -424,6 +428,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                         jbSelected.Quantity += jJob.Quantity;
                         jJob.Quantity = 0;
                     }
+                    this.SelectedJobs.Add(jbSelected);
                 }
                 
                 // Stop once the job is used up or the limit is spent, so later matches get nothing
@@ -479,13 +484,16 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                     ajrResult = await wsService.JobsGetFromWorkOrderBarcode(strBarcode, DataTools.GetProcessFilterList());
                 }
                 lstJobs = Job.LoadListFromWebService(ajrResult.Jobs);
+                // What is left of each job once the jobs already selected are taken off.
+                List<Job> lstLeft = lstJobs.Select(jb => jb.Duplicate()).ToList();
+                this.RemoveAlreadySelectedJobs(lstLeft, -1);
 
                 // How the barcode's jobs are handled depends on how the server marks its usage.
                 // DisplayItems only lists the jobs, with nothing deducted or added.
                 switch (ajrResult.Usage)
                 {
                     case ItemUsageEnum.PromptForQuantityIfMultiple:
-                        Int32 intMaxSelectableJobQuantity = this.GetMaxSelectableJobs(lstJobs);
+                        Int32 intMaxSelectableJobQuantity = this.GetMaxSelectableJobs(lstLeft);
                         // A quantity is asked for only when more than one unit is available for
                         // the current process; a cancelled prompt does nothing.
                         if (intMaxSelectableJobQuantity > 1)
@@ -502,7 +510,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                             // again, so scans add up. DoScan is async void and is not awaited.
                             if (Settings.JobAssistant_EnableMultiScan)
                             {
-                                foreach (Job jbScannedJobs in lstJobs)
+                                foreach (Job jbScannedJobs in lstLeft)
                                 {
                                     this.AddJob(jbScannedJobs, null);
                                 }
@@ -517,7 +525,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                     case ItemUsageEnum.PromptForQuantityAlways:
                         // The multi-use prompt offers the total across all processes, but
                         // ProcessScanJobs adds only jobs for the current process.
-                        Int32 intTotalQuantity = this.GetTotalQuantity(lstJobs);
+                        Int32 intTotalQuantity = this.GetTotalQuantity(lstLeft);
                         Int32? intNewQuantity = await EnterQuantity.Invoke(intTotalQuantity);
                         if (intNewQuantity != null)
                         {
@@ -530,7 +538,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                     case ItemUsageEnum.AddItems:
                         if (Settings.JobAssistant_EnableMultiScan)
                         {
-                            foreach (Job jbScannedJobs in lstJobs)
+                            foreach (Job jbScannedJobs in lstLeft)
                             {
                                 this.AddJob(jbScannedJobs, null);
                             }
@@ -639,14 +647,12 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
         }
 
         /// <summary>
-        /// The returned process quantity is ignored by every caller here; only the side effect of
-        /// deducting and listing the jobs is used.
+        /// Lists the jobs with the quantities the server gave; the selector takes off what is
+        /// already selected.
         /// </summary>
-        private Int32 SetJobsSource(List<Job> lstJobs)
+        private void SetJobsSource(List<Job> lstJobs)
         {
-            Int32 intProcessQuantity = this.RemoveAlreadySelectedJobs(lstJobs, CurrentProcess?.ID ?? - 1);
             this.JobsSource = new ObservableCollection<Job>(lstJobs);
-            return intProcessQuantity;
         }
 
         #endregion
