@@ -212,31 +212,40 @@ namespace lansavik.WorkshopAssistant.Tests
         public void J4_AWorkOrderBarcodeAddsTheJobsOfTheEmployeesLastProcess()
         {
             // With shift operations off the list has its own Scan bar; the process an employee last chose (on the
-            // filter screen) decides which of the barcode's jobs are added, after asking how many.
-            int intBefore = Held(st => st.StartedJobs(4), 5004);
+            // filter screen) decides which of the barcode's jobs are added, after asking how many. A second scan
+            // offers and adds only what is left. 1B1 Drilling (5002) has 5 available, and no other test starts it.
+            int intBefore = Held(st => st.StartedJobs(4), 5002);
             WithConfig(c => c.EnableShiftOperations = false, () =>
             {
                 var emp = Phone.Main.Invoke(() => WorkshopAssistant.Database.Database.Employees.ToList().First(e => e.ID == 4));
-                Phone.Main.Invoke(() => SelectorStore.UpdateConfig(emp, null, WorkshopAssistant.Database.Database.Processes.ToList().First(p => p.ID == 4)));
+                Phone.Main.Invoke(() => SelectorStore.UpdateConfig(emp, null, WorkshopAssistant.Database.Database.Processes.ToList().First(p => p.ID == 2)));
                 try
                 {
                     Screen s = OpenList();
                     Assert.Contains("Scan (disabled)", s.Render());
                     Row(s, "Carl Painter");
                     Tap(s, "Scan", "button");
-                    s.Execute("scan W201");
+                    Assert.Contains("entry   \"5\"", s.Execute("scan W201"));
                     Quantity(s, 2);
                     string strScreen = s.Render();
                     Assert.Contains("(NewJobView)", strScreen);
                     Assert.Contains("1B2 · B1 · C100 · To storage", strScreen);
                     Assert.DoesNotContain("1C1", strScreen);   // W202's item
-                    Assert.Contains("2 · 1B1 · B1 · C100 · Painting", strScreen.Substring(strScreen.IndexOf("Selected Items")));
+                    Assert.Contains("row     3 · 1B1 · B1 · C100 · Drilling", strScreen.Substring(0, strScreen.IndexOf("Selected Items")));
+                    Assert.Contains("row     2 · 1B1 · B1 · C100 · Drilling", strScreen.Substring(strScreen.IndexOf("Selected Items")));
+
+                    Tap(s, "Scan", "button");
+                    Assert.Contains("entry   \"3\"", s.Execute("scan W201"));
+                    Quantity(s, 2);
+                    strScreen = s.Render();
+                    Assert.Contains("row     1 · 1B1 · B1 · C100 · Drilling", strScreen.Substring(0, strScreen.IndexOf("Selected Items")));
+                    Assert.Contains("row     4 · 1B1 · B1 · C100 · Drilling", strScreen.Substring(strScreen.IndexOf("Selected Items")));
                     Tap(s, "Start", "button");
                     Assert.Contains("(EmployeeListView)", s.Render());
                 }
                 finally { Phone.Main.Invoke(() => SelectorStore.UpdateConfig(emp, null, null)); }
             });
-            Assert.Equal(intBefore + 2, Held(st => st.StartedJobs(4), 5004));
+            Assert.Equal(intBefore + 4, Held(st => st.StartedJobs(4), 5002));
         }
 
         [Fact]
@@ -271,12 +280,15 @@ namespace lansavik.WorkshopAssistant.Tests
         [Fact]
         public void J4_FreeTextSearchFindsJobsByMarkName()
         {
-            int intBefore = Held(st => st.StartedJobs(3), 5021);
+            // 1C1 Welding (5022) has 2 available, and no other test starts it: one is chosen before the search.
+            int intBefore = Held(st => st.StartedJobs(3), 5021), intWeld = Held(st => st.StartedJobs(3), 5022);
             Screen s = OpenList();
             Actions(s, "Bob Welder");
             Tap(s, "Start New Jobs", "tap");
             Row(s, "Welding");
             Tap(s, "Next", "button");
+            Row(s, "1C1 · B2 · C100 · Welding");
+            Tap(s, "Add One", "button");
             Tap(s, "Search", "button");
             Assert.Contains("(SearchEntryView)", s.Render());
             s.Execute($"type {s.Find("Marks:") + 1} 1C1, 2G1");
@@ -287,10 +299,13 @@ namespace lansavik.WorkshopAssistant.Tests
             Assert.Contains("1C1 · B2 · C100 · Cutting", strScreen);
             Assert.Contains("2G1 · B3 · C200", strScreen);
             Assert.DoesNotContain("1B1", strScreen);
+            Assert.Contains("row     1 · 1C1 · B2 · C100 · Welding\n", strScreen.Substring(0, strScreen.IndexOf("Selected Items")));
+            Assert.DoesNotContain("(selected)", strScreen);
+            Assert.Contains("Add One (disabled)", strScreen);
             Row(s, "1C1 · B2 · C100 · Cutting");
             Tap(s, "Add One", "button");
             Tap(s, "Start", "button");
-            Assert.Equal(intBefore + 1, Held(st => st.StartedJobs(3), 5021));
+            Assert.Equal((intBefore + 1, intWeld + 1), (Held(st => st.StartedJobs(3), 5021), Held(st => st.StartedJobs(3), 5022)));
         }
 
         [Fact]
@@ -421,11 +436,29 @@ namespace lansavik.WorkshopAssistant.Tests
             Row(s, "1B1 · B1 · C100 · Painting");
             Row(s, "2G1 · B3 · C200 · Painting");
             Assert.Equal(2, s.Render().Split('\n').Count(l => l.Contains(" row ") && l.EndsWith("(marked)")));
-            Tap(s, "Add One", "button");              // one of each ticked row
-            string strScreen = Tap(s, "Assign", "button");
+            int intAvailable = int.Parse(s.Render().Split('\n').First(l => l.Contains("1B1 · B1")).Substring(12).Split(' ')[0]);
+            Tap(s, "Add All", "button");              // every unit of each ticked row
+            Row(s, $"{intAvailable} · 1B1 · B1 · C100 · Painting");
+            Tap(s, "Remove One", "button");           // one unit of the ticked selected row goes back, twice
+            string strScreen = Tap(s, "Remove One", "button");
+            Assert.Contains("row     2 · 1B1 · B1 · C100 · Painting", strScreen.Substring(0, strScreen.IndexOf("Selected Items")));
+            Assert.Contains($"row     {intAvailable - 2} · 1B1 · B1 · C100 · Painting", strScreen.Substring(strScreen.IndexOf("Selected Items")));
+
+            Tap(s, "Search", "button");               // the found jobs show what is not selected yet
+            s.Execute($"type {s.Find("Marks:") + 1} 1B1");
+            strScreen = Tap(s, "Search", "button");
+            Assert.Contains("row     2 · 1B1 · B1 · C100 · Painting", strScreen.Substring(0, strScreen.IndexOf("Selected Items")));
+
+            Tap(s, "Scan", "button");                 // W201 offers the 2 units of 1B1 Painting left
+            Assert.Contains("entry   \"2\"", s.Execute("scan W201"));
+            Quantity(s, 1);
+            strScreen = s.Render();
+            Assert.Contains("row     1 · 1B1 · B1 · C100 · Painting", strScreen.Substring(0, strScreen.IndexOf("Selected Items")));
+            Assert.Contains($"row     {intAvailable - 1} · 1B1 · B1 · C100 · Painting", strScreen.Substring(strScreen.IndexOf("Selected Items")));
+            strScreen = Tap(s, "Assign", "button");
             Assert.True(strScreen.Contains("(EmployeeListView)"), strScreen);
             foreach (int intEmp in new[] { 3, 4 })
-                Assert.Equal((true, true), (Held(st => st.AssignedJobs(intEmp), 5004) > 0, Held(st => st.AssignedJobs(intEmp), 5033) == 1));
+                Assert.Equal((intAvailable - 1, 1), (Held(st => st.AssignedJobs(intEmp), 5004), Held(st => st.AssignedJobs(intEmp), 5033)));
         }
 
         [Fact]
