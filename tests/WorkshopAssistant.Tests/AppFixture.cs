@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using System.Threading;
 using lansavik.WorkshopAssistant.Helpers;
 using lansavik.WorkshopAssistant.Host;
+using lansavik.WorkshopAssistant.Server;
 using Microsoft.AspNetCore.Builder;
 using WorkshopServer;
 using Xamarin.Forms;
@@ -55,6 +57,39 @@ namespace lansavik.WorkshopAssistant.Tests
 
         /// <summary>A name no earlier test or run has used: strJob and a short random suffix.</summary>
         public static string NewName(string strJob) => strJob + " " + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        /// <summary>
+        /// Runs fnTrigger, a change whose sync pass sends a header and then its items, and runs fnMeanwhile while the
+        /// server holds that pass at its item upload (a slow network). A session held open spares the pass its sign-in;
+        /// the server's lock holds the header upload, then, once fnHeaderVersion shows the header saved, the phone is
+        /// kept busy (the pass waits for it) until the lock is taken back.
+        /// </summary>
+        public static void DuringItemUpload(Func<long?> fnHeaderVersion, Action fnTrigger, Action fnMeanwhile)
+        {
+            using (WebService ws = WebService.Create().GetAwaiter().GetResult())
+            using (var mresBusy = new ManualResetEventSlim())
+            {
+                Monitor.Enter(Store.Sync);
+                try
+                {
+                    long? lngVersion = fnHeaderVersion();
+                    fnTrigger();
+                    Assert.True(SpinWait.SpinUntil(() => SyncManager.SyncStatus.Contains("(Uploading"), 30000), "the pass did not start uploading");
+                    Phone.Main.Post(() => mresBusy.Wait());
+                    Monitor.Exit(Store.Sync);
+                    Assert.True(SpinWait.SpinUntil(() => fnHeaderVersion() != lngVersion, 30000), "the pass did not send the header");
+                    Monitor.Enter(Store.Sync);
+                    mresBusy.Set();
+                    Thread.Sleep(500);   // the pass takes the items it sends
+                    fnMeanwhile();
+                }
+                finally
+                {
+                    mresBusy.Set();
+                    if (Monitor.IsEntered(Store.Sync)) Monitor.Exit(Store.Sync);
+                }
+            }
+        }
 
         /// <summary>Opens pPage on top of the main view, as a feature's menu button would.</summary>
         public static Screen Open(Func<Page> fnPage)

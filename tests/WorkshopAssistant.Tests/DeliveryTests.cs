@@ -53,6 +53,12 @@ namespace lansavik.WorkshopAssistant.Tests
             s.Execute($"pick {Below(s, "Process: *")} Delivery to site");
         }
 
+        static void AddItem(Screen s, string strBarcode)
+        {
+            s.Execute($"type {s.Find("barcode", "entry")} {strBarcode}");
+            s.Execute($"tap {s.Find("Add", "button")}");
+        }
+
         static Guid LocalID(string strName) => Phone.Main.Invoke(() => Database.Database.Deliveries.Single(d => d.Name == strName).ID);
 
         static T OnServer<T>(Func<Store, T> f)
@@ -261,11 +267,9 @@ namespace lansavik.WorkshopAssistant.Tests
             Screen s = OpenList();
             FillHeader(s, strName);
             s.Execute($"tap {s.Find("Edit Items >", "button")}");
-            foreach (string strBarcode in new[] { "C1001Q1", "C1003Q2" })
-            {
-                s.Execute($"type {s.Find("barcode", "entry")} {strBarcode}");
-                s.Execute($"tap {s.Find("Add", "button")}");
-            }
+            foreach (string strBarcode in new[] { "C1001Q1", "C1003Q2", "C9999Q2" })
+                AddItem(s, strBarcode);
+            Assert.True(s.WaitFor("row     --- · C9999Q2 · Item C9999 was not found."), "the server's resolve error is not shown on the item");
             Assert.Contains("(DeliveryActionView)", s.Execute($"tap {s.Find("< Back", "button")}"));
             Assert.Contains("(DeliveryDeliverPhotosView)", s.Execute($"tap {s.Find("Deliver", "button")}"));
             Guid gID = LocalID(strName);
@@ -277,6 +281,7 @@ namespace lansavik.WorkshopAssistant.Tests
             string strScreen = s.Execute($"tap {s.Find("Sign >", "button")}");
             Assert.Contains("(DeliveryDeliverSignatureView)", strScreen);
             Assert.Contains("label   Haulage Co / Flatbed T1", strScreen);
+            Assert.Contains("row     C9999Q2 · Item C9999 was not found.", strScreen);   // an item that did not resolve is listed too
             s.Execute($"type {s.Find("Received by:", "label") + 1} Pat Hughes");
             s.Execute("sign");
             Assert.Contains("signature pad, 2 stroke(s)", s.Execute("sign"));
@@ -291,6 +296,21 @@ namespace lansavik.WorkshopAssistant.Tests
             Assert.True(Holds(ServerItems(gID), (1001, 1), (1003, 2)), "the server's items differ");
             Assert.Equal(new[] { File.ReadAllBytes(SeedPhoto("photo1.jpg")), File.ReadAllBytes(SeedPhoto("photo2.jpg")) }, ServerPhotos(gID));
             Assert.DoesNotContain(strName, s.Render());
+        }
+
+        [Fact]
+        public void Sync_AnItemAddedWhileAPassSendsTheNoteIsSentByTheNextPass()
+        {
+            string strName = AppFixture.NewName("Added meanwhile");
+            Screen s = OpenList();
+            FillHeader(s, strName);
+            s.Execute($"tap {s.Find("Edit Items >", "button")}");
+            Guid gID = LocalID(strName);
+            AddItem(s, "C1002Q1");
+            WaitFor(() => Holds(ServerItems(gID), (1002, 1)) && SyncManager.State == SyncManager.SyncState.Idle, "the note was not sent");
+
+            AppFixture.DuringItemUpload(() => ServerNote(gID).RowVersion, () => AddItem(s, "C1001Q1"), () => AddItem(s, "C1003Q1"));
+            WaitFor(() => Holds(ServerItems(gID), (1002, 1), (1001, 1), (1003, 1)), "the item added during the pass was not sent");
         }
 
         [Fact]

@@ -183,6 +183,26 @@ namespace lansavik.WorkshopAssistant.Tests
 
             WaitFor(() => Holds(ServerItems(gID), (1001, 3), (1003, 1), (1005, 4)), "the server does not hold the load's items");
             Assert.Equal("C1001Q3", OnServer(st => st.LoadingItems(gID).Single(i => i.ProductionWorkOrderContractID == 1001).Barcode));
+
+            // an item scanned while the server is away and then given another quantity reaches it with that quantity
+            string strUrl = Settings.SyncUrl;
+            WaitFor(() => SyncManager.State != SyncManager.SyncState.Syncing, "a sync is still running");
+            try
+            {
+                Settings.SyncUrl = "http://127.0.0.1:1";
+                AddBarcode(s, "C1002Q1");
+                s.Execute($"tap {Menu(s, "C1002Q1", 1)}");   // Edit Quantity
+                s.Execute($"tap {s.Find("C", "button")}");
+                s.Execute($"tap {s.Find("3", "button")}");
+                Assert.Contains("Rows: 4 - Qty: 11 - ", s.Execute($"tap {s.Find("OK", "button")}"));
+                WaitFor(() => SyncManager.State == SyncManager.SyncState.Errored, "the sync did not fail");
+            }
+            finally
+            {
+                Settings.SyncUrl = strUrl;
+            }
+            SyncManager.TriggerSync(SyncManager.SyncComponents.Loadings);
+            WaitFor(() => Holds(ServerItems(gID), (1001, 3), (1003, 1), (1005, 4), (1002, 3)), "the edited item did not reach the server with its quantity");
         }
 
         [Fact]
@@ -266,6 +286,18 @@ namespace lansavik.WorkshopAssistant.Tests
             SyncManager.TriggerSync(SyncManager.SyncComponents.Loadings);   // as the sync timer's next tick does
             WaitFor(() => !OpenOnServer(gID) && Holds(ServerItems(gID), (1001, 1), (1002, 1)), "the load was not sent once the server was back");
             WaitFor(() => !s.Render().Contains(strName), "the completed load stayed in the list");
+        }
+
+        [Fact]
+        public void AnItemAddedWhileAPassSendsTheLoadIsSentByTheNextPass()
+        {
+            Screen s = OpenList();
+            Guid gID = CreateLoad(s, AppFixture.NewName("Added meanwhile"), "Bob Welder", "Flatbed T1", "C1002Q1");
+            WaitFor(() => Holds(ServerItems(gID), (1002, 1)) && SyncManager.State == SyncManager.SyncState.Idle, "the load was not sent");
+
+            AppFixture.DuringItemUpload(() => OnServer(st => st.OpenLoadings().Single(l => l.ID == gID).RowVersion),
+                () => AddBarcode(s, "C1001Q1"), () => AddBarcode(s, "C1003Q1"));
+            WaitFor(() => Holds(ServerItems(gID), (1002, 1), (1001, 1), (1003, 1)), "the item added during the pass was not sent");
         }
 
         [Fact]
