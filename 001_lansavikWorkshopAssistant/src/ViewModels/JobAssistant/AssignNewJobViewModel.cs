@@ -342,24 +342,14 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
 
         /// <summary>Called to process all jobs.</summary>
         /// <param name="lstJobs">The jobs to process.</param>
+        /// <param name="lstLeft">What is left of each job once the jobs already selected are taken off, so a barcode scanned twice does not select its items twice.</param>
         /// <param name="intMaxQuantity">The max quantity that really should be processed.</param>
-        private void ProcessScanJobs(List<Job> lstJobs, int intMaxQuantity = -1)
+        private void ProcessScanJobs(List<Job> lstJobs, List<Job> lstLeft, int intMaxQuantity = -1)
         {
             int intQty, intProcessID;
 
             // The jobs are listed as the server gave them; the selector takes off what is selected.
             JobsSource = new ObservableCollection<Job>(lstJobs);
-
-            // Adjust quantity for already selected jobs.
-            foreach (Job jToReduce in lstJobs)
-            {
-                foreach (Job jSelected in SelectedJobs)
-                {
-                    // This step removes quantities that are already selected, so a barcode scanned
-                    // twice does not select its items twice.
-                    if (jSelected.Match(jToReduce)) jToReduce.Quantity = Math.Max(jToReduce.Quantity - jSelected.Quantity, 0);
-                }
-            } // End foreach
 
             // Move the items of the matching process into the selected jobs.
             intProcessID = GetProcessID();
@@ -367,7 +357,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
             // listed.
             if (intProcessID > 0)
             {
-                foreach (Job jCurrJob in lstJobs)
+                foreach (Job jCurrJob in lstLeft)
                 {
                     if (jCurrJob.Quantity > 0 && jCurrJob.ProcessID == intProcessID)
                     {
@@ -486,9 +476,9 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                         {
                             intQuantity = await EnterQuantity.Invoke(intMaxQuantity);
                             if (!intQuantity.HasValue) return;
-                            ProcessScanJobs(lstJobs, intQuantity.Value);
+                            ProcessScanJobs(lstJobs, lstLeft, intQuantity.Value);
                         }
-                        else ProcessScanJobs(lstJobs);
+                        else ProcessScanJobs(lstJobs, lstLeft);
                         break;
                     case ItemUsageEnum.PromptForQuantityAlways:
                         // Here the quantity prompt is bounded by the total across every process,
@@ -496,7 +486,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                         intMaxQuantity = GetTotalQuantity(lstLeft);
                         intQuantity = await EnterQuantity.Invoke(intMaxQuantity);
                         if (!intQuantity.HasValue) return;
-                        ProcessScanJobs(lstJobs, intQuantity.Value);
+                        ProcessScanJobs(lstJobs, lstLeft, intQuantity.Value);
                         break;
                     case ItemUsageEnum.DisplayItems:
                         // Split-by-operator results are listed as returned, without any automatic
@@ -504,7 +494,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                         JobsSource = new ObservableCollection<Job>(lstJobs);
                         break;
                     case ItemUsageEnum.AddItems:
-                        ProcessScanJobs(lstJobs);
+                        ProcessScanJobs(lstJobs, lstLeft);
                         break;
                 }
             }

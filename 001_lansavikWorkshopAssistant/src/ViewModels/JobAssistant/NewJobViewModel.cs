@@ -337,30 +337,19 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
 
         /// <summary>
         /// The jobs are listed as the server gave them (the selector takes off what is selected),
-        /// then their quantities are reduced by what is already selected and only jobs for the
-        /// current process are added automatically. intMaxQuantity is the limit still left to add
-        /// across the list.
+        /// then only jobs for the current process are added automatically, from lstLeft, what is
+        /// left of each once the jobs already selected are taken off. intMaxQuantity is the limit
+        /// still left to add across the list.
         /// </summary>
-        private void ProcessScanJobs(List<Job> lstJobs, Int32? intMaxQuantity = null)
+        private void ProcessScanJobs(List<Job> lstJobs, List<Job> lstLeft, Int32? intMaxQuantity = null)
         {
             this.JobsSource = new ObservableCollection<Job>(lstJobs);
-
-            foreach (Job jbScannedJobs in lstJobs)
-            {
-                foreach (Job jbSelected in this.SelectedJobs)
-                {
-                    if (jbSelected.Match(jbScannedJobs))
-                    {
-                        jbScannedJobs.Quantity = Math.Max(jbScannedJobs.Quantity - jbSelected.Quantity, 0);
-                    }
-                }
-            }
 
             Int32 intCurrentProcessID = GetProcessID();
             // A process ID of 0 or less adds nothing automatically; the jobs are only listed.
             if (intCurrentProcessID > 0)
             {
-                foreach (Job jb in lstJobs)
+                foreach (Job jb in lstLeft)
                 {
                     if (jb.Quantity > 0 && jb.ProcessID == intCurrentProcessID)
                     {
@@ -501,7 +490,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                             Int32? intSelectedQuantity = await EnterQuantity.Invoke(intMaxSelectableJobQuantity);
                             if (intSelectedQuantity != null)
                             {
-                                this.ProcessScanJobs(lstJobs, intSelectedQuantity.Value);
+                                this.ProcessScanJobs(lstJobs, lstLeft, intSelectedQuantity.Value);
                             }
                         }
                         else
@@ -518,7 +507,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                             }
                             else
                             {
-                                this.ProcessScanJobs(lstJobs);
+                                this.ProcessScanJobs(lstJobs, lstLeft);
                             }
                         }
                         break;
@@ -529,7 +518,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                         Int32? intNewQuantity = await EnterQuantity.Invoke(intTotalQuantity);
                         if (intNewQuantity != null)
                         {
-                            this.ProcessScanJobs(lstJobs, intNewQuantity.Value);
+                            this.ProcessScanJobs(lstJobs, lstLeft, intNewQuantity.Value);
                         }
                         break;
                     case ItemUsageEnum.DisplayItems:
@@ -546,7 +535,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                         }
                         else
                         {
-                            this.ProcessScanJobs(lstJobs);
+                            this.ProcessScanJobs(lstJobs, lstLeft);
                         }
                         break;
                 }
