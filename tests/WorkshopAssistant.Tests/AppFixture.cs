@@ -58,6 +58,13 @@ namespace lansavik.WorkshopAssistant.Tests
         /// <summary>A name no earlier test or run has used: strJob and a short random suffix.</summary>
         public static string NewName(string strJob) => strJob + " " + Guid.NewGuid().ToString("N").Substring(0, 8);
 
+        /// <summary>Types strBarcode into an items page's barcode entry and taps Add; returns the reply and the new screen.</summary>
+        public static string AddBarcode(Screen s, string strBarcode)
+        {
+            s.Execute($"type {s.Find("barcode", "entry")} {strBarcode}");
+            return s.Execute($"tap {s.Find("Add", "button")}");
+        }
+
         /// <summary>
         /// Runs fnTrigger, a change whose sync pass sends a header and then its items, and runs fnMeanwhile while the
         /// server holds that pass at its item upload (a slow network). A session held open spares the pass its sign-in;

@@ -53,12 +53,6 @@ namespace lansavik.WorkshopAssistant.Tests
             s.Execute($"pick {Below(s, "Process: *")} Delivery to site");
         }
 
-        static void AddItem(Screen s, string strBarcode)
-        {
-            s.Execute($"type {s.Find("barcode", "entry")} {strBarcode}");
-            s.Execute($"tap {s.Find("Add", "button")}");
-        }
-
         static Guid LocalID(string strName) => Phone.Main.Invoke(() => Database.Database.Deliveries.Single(d => d.Name == strName).ID);
 
         static T OnServer<T>(Func<Store, T> f)
@@ -184,8 +178,7 @@ namespace lansavik.WorkshopAssistant.Tests
             FillHeader(s, strName);
             Assert.Contains("(DeliveryEditItemsView)", s.Execute($"tap {s.Find("Edit Items >", "button")}"));
             Guid gID = LocalID(strName);
-            s.Execute($"type {s.Find("barcode", "entry")} c1001q2");
-            s.Execute($"tap {s.Find("Add", "button")}");
+            AppFixture.AddBarcode(s, "c1001q2");
 
             // the item search offers the route's items not on the note yet, whatever filters were kept from before
             Assert.Contains("(ItemSearchView)", s.Execute($"tap {s.Find("Search", "button")}"));
@@ -201,8 +194,7 @@ namespace lansavik.WorkshopAssistant.Tests
 
             Assert.Contains("(CameraBarcodeScanner)", s.Execute($"tap {s.Find("Scan", "button")}"));
             s.Execute("scan C1004Q1");
-            s.Execute($"type {s.Find("barcode", "entry")} C1001Q1");
-            s.Execute($"tap {s.Find("Add", "button")}");
+            AppFixture.AddBarcode(s, "C1001Q1");
             WaitFor(() => Holds(ServerItems(gID), (1001, 3), (1002, 3), (1003, 2), (1004, 1)), "the added items did not reach the server");
 
             Assert.True(s.WaitFor(" · 2G1 · "), "the scanned item was not resolved");
@@ -221,14 +213,12 @@ namespace lansavik.WorkshopAssistant.Tests
             Screen s = OpenList();
             FillHeader(s, strName);
             s.Execute($"tap {s.Find("Edit Items >", "button")}");
-            s.Execute($"type {s.Find("barcode", "entry")} hello");
-            s.Execute($"tap {s.Find("Add", "button")}");
+            AppFixture.AddBarcode(s, "hello");
             Assert.NotNull(s.Dialog);
             Assert.Equal(("Barcode Error", "This barcode structure was not understood."), (s.Dialog.Title, s.Dialog.Message));
             s.Answer("OK");
 
-            s.Execute($"type {s.Find("barcode", "entry")} C9999Q1");
-            s.Execute($"tap {s.Find("Add", "button")}");
+            AppFixture.AddBarcode(s, "C9999Q1");
             Assert.True(s.WaitFor("row     --- · C9999Q1 · Item C9999 was not found."), "the server's resolve error is not shown on the item");
             Assert.Equal("Item C9999 was not found.", OnServer(st => st.DeliveryItems(LocalID(strName)).Single().ResolveError));
         }
@@ -268,7 +258,7 @@ namespace lansavik.WorkshopAssistant.Tests
             FillHeader(s, strName);
             s.Execute($"tap {s.Find("Edit Items >", "button")}");
             foreach (string strBarcode in new[] { "C1001Q1", "C1003Q2", "C9999Q2" })
-                AddItem(s, strBarcode);
+                AppFixture.AddBarcode(s, strBarcode);
             Assert.True(s.WaitFor("row     --- · C9999Q2 · Item C9999 was not found."), "the server's resolve error is not shown on the item");
             Assert.Contains("(DeliveryActionView)", s.Execute($"tap {s.Find("< Back", "button")}"));
             Assert.Contains("(DeliveryDeliverPhotosView)", s.Execute($"tap {s.Find("Deliver", "button")}"));
@@ -306,10 +296,10 @@ namespace lansavik.WorkshopAssistant.Tests
             FillHeader(s, strName);
             s.Execute($"tap {s.Find("Edit Items >", "button")}");
             Guid gID = LocalID(strName);
-            AddItem(s, "C1002Q1");
+            AppFixture.AddBarcode(s, "C1002Q1");
             WaitFor(() => Holds(ServerItems(gID), (1002, 1)) && SyncManager.State == SyncManager.SyncState.Idle, "the note was not sent");
 
-            AppFixture.DuringItemUpload(() => ServerNote(gID).RowVersion, () => AddItem(s, "C1001Q1"), () => AddItem(s, "C1003Q1"));
+            AppFixture.DuringItemUpload(() => ServerNote(gID).RowVersion, () => AppFixture.AddBarcode(s, "C1001Q1"), () => AppFixture.AddBarcode(s, "C1003Q1"));
             WaitFor(() => Holds(ServerItems(gID), (1002, 1), (1001, 1), (1003, 1)), "the item added during the pass was not sent");
         }
 

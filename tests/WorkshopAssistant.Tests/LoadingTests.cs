@@ -35,14 +35,8 @@ namespace lansavik.WorkshopAssistant.Tests
             s.Execute($"pick {s.Find("Flatbed T1", "picker")} {strTrailer}");
             Assert.Contains("(LoadingEditItemsView)", s.Execute($"tap {s.Find("Edit Items >", "button")}"));
             foreach (string strBarcode in astrBarcodes)
-                AddBarcode(s, strBarcode);
+                AppFixture.AddBarcode(s, strBarcode);
             return Phone.Main.Invoke(() => Database.Database.Loadings.Single(l => l.Name == strName).ID);
-        }
-
-        static string AddBarcode(Screen s, string strBarcode)
-        {
-            s.Execute($"type {s.Find("barcode", "entry")} {strBarcode}");
-            return s.Execute($"tap {s.Find("Add", "button")}");
         }
 
         /// <summary>The n-th context action of the row showing strRow (they follow their row on the screen).</summary>
@@ -159,7 +153,7 @@ namespace lansavik.WorkshopAssistant.Tests
         {
             Screen s = OpenList();
             Guid gID = CreateLoad(s, AppFixture.NewName("J20"), "Bob Welder", "Flatbed T1", "c1002q1");
-            Assert.Contains("(EnterQuantity)", AddBarcode(s, "C1001Q5"));   // more than one on the label: how many are loaded?
+            Assert.Contains("(EnterQuantity)", AppFixture.AddBarcode(s, "C1001Q5"));   // more than one on the label: how many are loaded?
             s.Execute($"tap {s.Find("3", "button")}");
             s.Execute($"tap {s.Find("OK", "button")}");
             s.Execute("scan C1003Q1");                                      // the phone's own scanner
@@ -190,7 +184,7 @@ namespace lansavik.WorkshopAssistant.Tests
             try
             {
                 Settings.SyncUrl = "http://127.0.0.1:1";
-                AddBarcode(s, "C1002Q1");
+                AppFixture.AddBarcode(s, "C1002Q1");
                 s.Execute($"tap {Menu(s, "C1002Q1", 1)}");   // Edit Quantity
                 s.Execute($"tap {s.Find("C", "button")}");
                 s.Execute($"tap {s.Find("3", "button")}");
@@ -253,7 +247,7 @@ namespace lansavik.WorkshopAssistant.Tests
         {
             Screen s = OpenList();
             CreateLoad(s, AppFixture.NewName("Bad barcode"), "Bob Welder", "Flatbed T1");
-            AddBarcode(s, "W201");
+            AppFixture.AddBarcode(s, "W201");
             Assert.Equal(("Barcode Error", "This barcode structure was not understood."), (s.Dialog?.Title, s.Dialog?.Message));
             s.Answer("OK");
             Assert.Contains("Rows: 0 - Qty: 0", s.Render());
@@ -296,7 +290,7 @@ namespace lansavik.WorkshopAssistant.Tests
             WaitFor(() => Holds(ServerItems(gID), (1002, 1)) && SyncManager.State == SyncManager.SyncState.Idle, "the load was not sent");
 
             AppFixture.DuringItemUpload(() => OnServer(st => st.OpenLoadings().Single(l => l.ID == gID).RowVersion),
-                () => AddBarcode(s, "C1001Q1"), () => AddBarcode(s, "C1003Q1"));
+                () => AppFixture.AddBarcode(s, "C1001Q1"), () => AppFixture.AddBarcode(s, "C1003Q1"));
             WaitFor(() => Holds(ServerItems(gID), (1002, 1), (1001, 1), (1003, 1)), "the item added during the pass was not sent");
         }
 
