@@ -514,13 +514,20 @@ namespace lansavik.WorkshopAssistant.Controls
                 case NotifyCollectionChangedAction.Move:
                     // A move removes the old entries without dropping their selections, then
                     // reinserts them. AddItems creates fresh wrappers, so the reinserted wrappers
-                    // start unselected.
+                    // take their Selected flag from SelectedItems again.
                     RemoveItems(e.OldItems, e.OldStartingIndex, false);
                     AddItems(e.NewItems, e.NewStartingIndex);
+                    foreach (SelectableItem<T> siSelectable in m_ocProxyItems)
+                    {
+                        if (m_ocSelectedItems != null && m_ocSelectedItems.Any(s => ReferenceEquals(s, siSelectable.Item)))
+                        {
+                            siSelectable.Selected = true;
+                        }
+                    }
                     break;
                 case NotifyCollectionChangedAction.Reset:
                     // A reset of the source clears every selection as well as all wrappers.
-                    m_ocSelectedItems.Clear();
+                    if (m_ocSelectedItems != null) m_ocSelectedItems.Clear();
                     m_ocProxyItems.Clear();
                     break;
             }
@@ -703,8 +710,8 @@ namespace lansavik.WorkshopAssistant.Controls
 
         /// <summary>
         /// Unhooks the previous source before attaching the new one, so changes in an old
-        /// collection no longer alter the proxy list. The wrappers are rebuilt unselected, so
-        /// existing SelectedItems are not reflected until they change.
+        /// collection no longer alter the proxy list. The wrappers are rebuilt with their Selected
+        /// flag taken from the existing SelectedItems.
         /// </summary>
         private void SetItemsSourceCollection(ObservableCollection<T> ocItemsSource)
         {
@@ -721,7 +728,7 @@ namespace lansavik.WorkshopAssistant.Controls
             {
                 foreach (T item in ocItemsSource)
                 {
-                    m_ocProxyItems.Add(new SelectableItem<T>(item));
+                    m_ocProxyItems.Add(new SelectableItem<T>(item) { Selected = m_ocSelectedItems != null && m_ocSelectedItems.Any(s => ReferenceEquals(s, item)) });
                 }
 
                 m_ocItemsSource = ocItemsSource;
@@ -733,7 +740,7 @@ namespace lansavik.WorkshopAssistant.Controls
 
         /// <summary>
         /// Replaces the selection collection and sets HasSelectedItems from its count. Wrapper
-        /// flags are not updated to match items that were already in the new collection.
+        /// flags are updated to match the items in the new collection.
         /// </summary>
         private void SetSelectedItemsCollection(ObservableCollection<T> ocSelectedItems)
         {
@@ -742,6 +749,7 @@ namespace lansavik.WorkshopAssistant.Controls
                 m_ocSelectedItems.CollectionChanged -= m_ocSelectedItems_CollectionChanged;
             }
             m_ocSelectedItems = ocSelectedItems;
+            foreach (SelectableItem<T> siSelectable in m_ocProxyItems) { siSelectable.Selected = m_ocSelectedItems.Any(s => ReferenceEquals(s, siSelectable.Item)); }
 
             if (m_ocSelectedItems != null)
             {
