@@ -133,7 +133,7 @@ namespace lansavik.WorkshopAssistant.Controls
 				case NotifyCollectionChangedAction.Reset:
 					// After a reset the old items are unknown, so every selection is dropped along
 					// with the proxies.
-					m_ocSelectedItems.Clear ();
+					if (m_ocSelectedItems != null) { m_ocSelectedItems.Clear (); }
 					m_ocProxyItems.Clear ();
 					break;
 			}
@@ -275,6 +275,7 @@ namespace lansavik.WorkshopAssistant.Controls
 				if (oProxyItem == null)
 				{
 					oProxyItem = new SelectableItem<Employee> (oItem);
+					oProxyItem.Selected = IsEmployeeSelected (oItem);
 
 					if (intStartIndex >= 0)
 					{
@@ -310,6 +311,11 @@ namespace lansavik.WorkshopAssistant.Controls
 			HasSelectedItems = blnHasSelections;
 		}
 
+		private bool IsEmployeeSelected (Employee oItem)
+		{
+			return m_ocSelectedItems != null && m_ocSelectedItems.Any (oSel => oSel.ID == oItem.ID);
+		}
+
 		private void SetItemsSourceCollection (ObservableCollection<Employee> ocItemsSource)
 		{
 			//Detach from the original collection
@@ -328,10 +334,8 @@ namespace lansavik.WorkshopAssistant.Controls
 			//Attach the new collection
 			if (ocItemsSource != null)
 			{
-				// New proxies all start unselected; existing entries in SelectedItems are not
-				// reapplied here, so selections show only for employees added to SelectedItems
-				// later.
-				foreach (Employee oItem in ocItemsSource) { m_ocProxyItems.Add (new SelectableItem<Employee> (oItem)); }
+				// New proxies start selected when SelectedItems already holds the employee.
+				foreach (Employee oItem in ocItemsSource) { m_ocProxyItems.Add (new SelectableItem<Employee> (oItem) { Selected = IsEmployeeSelected (oItem) }); }
 				m_ocItemsSource = ocItemsSource;
 				m_ocItemsSource.CollectionChanged += new NotifyCollectionChangedEventHandler (m_ocItemsSource_CollectionChanged);
 
@@ -348,6 +352,7 @@ namespace lansavik.WorkshopAssistant.Controls
 			// Setting null leaves the control detached; tapping a row while no selection
 			// collection is bound will throw.
 			m_ocSelectedItems = ocSelectedItems;
+			foreach (SelectableItem<Employee> wrpItem in m_ocProxyItems) { wrpItem.Selected = IsEmployeeSelected (wrpItem.Item); }
 
 			//Attach the new collection
 			if (m_ocSelectedItems != null)
