@@ -319,9 +319,9 @@ namespace lansavik.WorkshopAssistant.Controls
 
                     var halfXSep = dblXOff + halfWidthLeft;
 
-                    // Unlike the stacked branch, infinity is not guarded here; this branch only
-                    // runs for widths of at least MinWidth.
-                    var halfWidthRight = availWidth - halfWidthLeft;
+                    // Infinity minus Floor(infinity) would be NaN, so an unbounded width stays
+                    // infinite for the right view.
+                    var halfWidthRight = double.IsInfinity(availWidth) ? double.PositiveInfinity : availWidth - halfWidthLeft;
                     var halfXRight = halfXSep + separator + Spacing;
 
                     // When side by side, widths combine by sum and heights by maximum.
