@@ -27,6 +27,7 @@ namespace lansavik.WorkshopAssistant.Controls
                 menuItem.Clicked += (s, e) => MenuItemToggleSelect_Clicked(s, e);
 
                 menuItem.SetValue(MenuItem.IsDestructiveProperty, false);
+                menuItem.SetBinding(MenuItem.CommandParameterProperty, new Binding("."));
 
                 // The first column is sized to its content, here the quantity width resource. The
                 // four star columns share the rest of the width equally. The second row is a fixed
