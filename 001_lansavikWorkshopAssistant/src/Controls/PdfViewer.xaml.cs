@@ -77,7 +77,7 @@ namespace lansavik.WorkshopAssistant.Controls
         /// Replaces any open document: the viewer is unloaded and detached from the old stream
         /// before that stream is disposed.
         /// </summary>
-        private void LoadPdfFile(byte[] abytPdfFile)
+        private async void LoadPdfFile(byte[] abytPdfFile)
         {
             if (m_msPdfFile != null)
             {
@@ -92,9 +92,9 @@ namespace lansavik.WorkshopAssistant.Controls
 
             Task[] atskTasks = { SetPdfStream(m_msPdfFile) };
 
-            // Blocks the calling thread until LoadDocumentAsync finishes, so the load is complete
-            // when this returns.
-            Task.WaitAll(atskTasks);
+            // Awaits LoadDocumentAsync without blocking the calling thread; the load completes
+            // after this returns.
+            await Task.WhenAll(atskTasks);
         }
         private async Task SetPdfStream(Stream sStream)
         {
