@@ -167,7 +167,7 @@ namespace lansavik.WorkshopAssistant.Controls
             dblLineWidthTaken = 0;
 
             // Iterate throigh each layout and organize into lines
-            foreach (KeyValuePair<View, SizeRequest> kvpLayoutCache in layoutCache)
+            foreach (KeyValuePair<View, SizeRequest> kvpLayoutCache in Children.Select(vieChild => new KeyValuePair<View, SizeRequest>(vieChild, layoutCache[vieChild])))
             {
 
                 // Hidden children take no space and receive no rectangle.
