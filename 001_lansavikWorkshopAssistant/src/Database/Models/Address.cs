@@ -342,10 +342,24 @@ namespace lansavik.WorkshopAssistant.Database.Models
             {
                 if (aDict.ContainsKey(aDB.ID))
                 {
-                    // Only the name is copied onto an existing address; the other fields keep
-                    // their stored values until the row is removed and sent again.
+                    // Every field is copied onto an existing address so it matches the web
+                    // service.
                     aAddress = aDict[aDB.ID];
+                    aAddress.ItemLocationID = aDB.ItemLocationID;
                     aAddress.Name = aDB.Name;
+                    aAddress.Line1 = aDB.Line1;
+                    aAddress.Line2 = aDB.Line2;
+                    aAddress.Line3 = aDB.Line3;
+                    aAddress.Line4 = aDB.Line4;
+                    aAddress.Postcode = aDB.Postcode;
+                    aAddress.Country = aDB.Country;
+                    aAddress.FirstName = aDB.FirstName;
+                    aAddress.Surname = aDB.Surname;
+                    aAddress.JobTitle = aDB.JobTitle;
+                    aAddress.CompanyNumber = aDB.CompanyNumber;
+                    aAddress.MobileNumber = aDB.MobileNumber;
+                    aAddress.FaxNumber = aDB.FaxNumber;
+                    aAddress.Email = aDB.Email;
                 }
                 else
                 {
