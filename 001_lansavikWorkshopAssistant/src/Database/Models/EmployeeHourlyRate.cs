@@ -134,9 +134,10 @@ namespace lansavik.WorkshopAssistant.Database.Models
                 {
                     ehrThis = dicFound[ehrSource.ID];
 
-                    // Only Name is refreshed here. EmployeeID and IsDefault are taken from the
-                    // service only when a row is first created.
+                    // Name, EmployeeID and IsDefault are refreshed from the service here.
                     ehrThis.Name = ehrSource.Name;
+                    ehrThis.EmployeeID = ehrSource.EmployeeID;
+                    ehrThis.IsDefault = ehrSource.IsDefault;
                 }
                 else
                 {
