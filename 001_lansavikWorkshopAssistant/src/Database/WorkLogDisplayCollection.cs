@@ -199,8 +199,8 @@ namespace lansavik.WorkshopAssistant.Database
 
         /// <summary>
         /// A start time change moves the log's row to its new day position, creating a header when
-        /// the day has none and removing the old header when it empties. Other totals are not
-        /// recomputed here.
+        /// the day has none and removing the old header when it empties. Day totals are then
+        /// recomputed.
         /// </summary>
         private void OnWorkLogChanged(object sender, PropertyChangedEventArgs e)
         {
@@ -262,11 +262,11 @@ namespace lansavik.WorkshopAssistant.Database
                         }
                         else if (wlItm is GroupedWorkLogBody wlbCheck)
                         {
-                            if (wlbCheck.WorkLog.StartDateTime.Date > wlChanged.StartDateTime.Date)
+                            if (!ReferenceEquals(wlbCheck, wlbArriving) && wlbCheck.WorkLog.StartDateTime > wlChanged.StartDateTime)
                             {
-                                if (wlhOld != null && wlhOld.Date == wlChanged.StartDateTime.Date)
+                                if (wlhPrevious != null && wlhPrevious.Date == wlChanged.StartDateTime.Date)
                                 {
-                                    wlhToUpdate = wlhOld;
+                                    wlhToUpdate = wlhPrevious;
                                 }
                                 else
                                 {
@@ -276,6 +276,10 @@ namespace lansavik.WorkshopAssistant.Database
                                 break;
                             }
                         }
+                    }
+                    if (intNew == Count && wlhPrevious != null && wlhPrevious.Date == wlChanged.StartDateTime.Date)
+                    {
+                        wlhToUpdate = wlhPrevious;
                     }
                     if (wlhToUpdate == null)
                     {
@@ -293,7 +297,7 @@ namespace lansavik.WorkshopAssistant.Database
                             Insert(intNew, new GroupedWorkLogHeader(wlChanged.StartDateTime.Date) { TotalTime = wlChanged.Hours });
                         }
                     }
-                    else if (!ReferenceEquals(wlhHeader, wlhToUpdate))
+                    else
                     {
                         if (intNew > intCurrent)
                         {
@@ -336,6 +340,7 @@ namespace lansavik.WorkshopAssistant.Database
                         // Our header must be removed
                         Remove(wlhHeader);
                     }
+                    UpdateTimesheetHeaders();
                 }
             }
             else if (wlChanged != null && e.PropertyName == nameof(WorkLog.Hours))
