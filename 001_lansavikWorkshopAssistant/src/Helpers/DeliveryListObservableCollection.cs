@@ -86,9 +86,9 @@ namespace lansavik.WorkshopAssistant.Helpers
                     break;
 
                 case NotifyCollectionChangedAction.Reset:
-                    // After a Reset the source is already empty, so rows shown here are not
-                    // removed or unsubscribed by this call.
-                    RemoveItems(m_ocItemsSource.ToList());
+                    // After a Reset the source is already empty, so the rows shown here are
+                    // removed and unsubscribed.
+                    RemoveItems(this.ToList());
                     break;
 
                 default:
@@ -210,7 +210,7 @@ namespace lansavik.WorkshopAssistant.Helpers
                         
                         // Removing the row first shifts later positions down by one, so the target
                         // index drops by one when moving forward.
-                        if (intCurrentIndex < intNeededIndex) { RemoveItem(intCurrentIndex); InsertItem(intNeededIndex - 1, drRow); }
+                        if (intCurrentIndex >= 0 && intCurrentIndex < intNeededIndex) { RemoveItem(intCurrentIndex); InsertItem(intNeededIndex - 1, drRow); }
                         if (intCurrentIndex > intNeededIndex) { RemoveItem(intCurrentIndex); InsertItem(intNeededIndex, drRow); }
                         break;
 
