@@ -128,6 +128,13 @@ namespace lansavik.WorkshopAssistant.Managers {
             //
             // This can be awaited upon to wait for the barcode
             public TaskCompletionSource<string> Completion = new TaskCompletionSource<string>();
+
+            //
+            // Treat the back button as a cancel, leaving the page for ManualScan to remove
+            protected override bool OnBackButtonPressed() {
+                Completion.TrySetResult(null);
+                return true;
+            }
         }
 
         private class CameraBarcodeScanner : BarcodeScanner {
