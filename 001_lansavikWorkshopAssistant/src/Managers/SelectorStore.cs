@@ -213,7 +213,7 @@ namespace lansavik.WorkshopAssistant.Managers {
 
                     //
                     // Restore the loaded selections back into the selection store
-                    ms_dicEntries = JsonConvert.DeserializeObject<Dictionary<int, StoreEntry>>(strJson);
+                    ms_dicEntries = JsonConvert.DeserializeObject<Dictionary<int, StoreEntry>>(strJson) ?? ms_dicEntries;
                 }
             }
 
