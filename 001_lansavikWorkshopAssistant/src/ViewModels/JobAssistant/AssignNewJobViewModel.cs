@@ -359,7 +359,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
             {
                 foreach (Job jCurrJob in lstLeft)
                 {
-                    if (jCurrJob.Quantity > 0 && jCurrJob.ProcessID == intProcessID)
+                    if (jCurrJob.Quantity > 0 && jCurrJob.ProcessID == intProcessID && intMaxQuantity != 0)
                     {
                         foreach (Job jCurrSelected in SelectedJobs.ToList())
                         {
