@@ -412,7 +412,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                         jJob.Quantity -= intSelectedJobQuantity;
                         intQuantity = intQuantity - intSelectedJobQuantity;
                     }
-                    else
+                    else if (intQuantity == null)
                     {
                         jbSelected.Quantity += jJob.Quantity;
                         jJob.Quantity = 0;
