@@ -101,6 +101,10 @@ namespace lansavik.WorkshopAssistant.ViewModels.ProductionPhotos
         {
             if (returnedData is ProductionPhotoImage ppiPhoto)
             {
+                if (m_ocPhotos == null)
+                {
+                    Photos = new ObservableCollection<ProductionPhotoImage>();
+                }
                 m_ocPhotos.Add(ppiPhoto);
 
                 // The new photo is selected only after the upload succeeds; on failure it stays in
