@@ -91,7 +91,7 @@ namespace SyveTro
                 hwrkrequest.Accept = "application/json,text/plain,*/*";
                 hwrkrequest.Headers.Add("ClientGuid", gClientGuid.ToString());
                 hwrkrequest.Timeout = Timeout;
-                return new WebResponse((HttpWebResponse) await hwrkrequest.GetResponseAsync());
+                return new WebResponse(await AwaitResponseAsync(hwrkrequest));
             }
             catch (WebException wex)
             {
@@ -125,9 +125,9 @@ namespace SyveTro
                 {
                     using (Stream strrequestStream = hwrkrequest.GetRequestStream())
                     {
-                        // Encoding.UTF8 makes StreamWriter write the UTF-8 byte order mark before
-                        // the text.
-                        using (StreamWriter strwr = new StreamWriter(strrequestStream, Encoding.UTF8))
+                        // UTF8Encoding(false) makes StreamWriter write the text without a UTF-8
+                        // byte order mark.
+                        using (StreamWriter strwr = new StreamWriter(strrequestStream, new UTF8Encoding(false)))
                         {
                             // Disposing the writer and then the stream flushes and closes the
                             // body. This has to finish before GetResponse, or the request is not
@@ -205,14 +205,14 @@ namespace SyveTro
                 {
                     using (Stream strrequestStream = hwrkrequest.GetRequestStream())
                     {
-                        using (StreamWriter strwr = new StreamWriter(strrequestStream, Encoding.UTF8))
+                        using (StreamWriter strwr = new StreamWriter(strrequestStream, new UTF8Encoding(false)))
                         {
                             strwr.Write(strContent);
                         }
                     }
                 }
 
-                return new WebResponse((HttpWebResponse) await hwrkrequest.GetResponseAsync());
+                return new WebResponse(await AwaitResponseAsync(hwrkrequest));
             }
             catch (WebException wex)
             {
@@ -247,7 +247,7 @@ namespace SyveTro
                     }
                 }
 
-                return new WebResponse((HttpWebResponse) await hwrkrequest.GetResponseAsync());
+                return new WebResponse(await AwaitResponseAsync(hwrkrequest));
             }
             catch (WebException wex)
             {
@@ -278,7 +278,7 @@ namespace SyveTro
                 {
                     using (Stream strrequestStream = hwrkrequest.GetRequestStream())
                     {
-                        using (StreamWriter strwr = new StreamWriter(strrequestStream, Encoding.UTF8))
+                        using (StreamWriter strwr = new StreamWriter(strrequestStream, new UTF8Encoding(false)))
                         {
                             strwr.Write(strContent);
                         }
@@ -352,14 +352,14 @@ namespace SyveTro
                 {
                     using (Stream strrequestStream = hwrkrequest.GetRequestStream())
                     {
-                        using (StreamWriter strwr = new StreamWriter(strrequestStream, Encoding.UTF8))
+                        using (StreamWriter strwr = new StreamWriter(strrequestStream, new UTF8Encoding(false)))
                         {
                             strwr.Write(strContent);
                         }
                     }
                 }
 
-                return new WebResponse((HttpWebResponse) await hwrkrequest.GetResponseAsync());
+                return new WebResponse(await AwaitResponseAsync(hwrkrequest));
             }
             catch (WebException wex)
             {
@@ -394,7 +394,7 @@ namespace SyveTro
                     }
                 }
 
-                return new WebResponse((HttpWebResponse) await hwrkrequest.GetResponseAsync());
+                return new WebResponse(await AwaitResponseAsync(hwrkrequest));
             }
             catch (WebException wex)
             {
@@ -444,7 +444,7 @@ namespace SyveTro
                 hwrkrequest.Accept = "application/json,text/plain,*/*";
                 hwrkrequest.Headers.Add("ClientGuid", gClientGuid.ToString());
                 hwrkrequest.Timeout = Timeout;
-                return new WebResponse((HttpWebResponse) await hwrkrequest.GetResponseAsync());
+                return new WebResponse(await AwaitResponseAsync(hwrkrequest));
             }
             catch (WebException wex)
             {
@@ -453,6 +453,20 @@ namespace SyveTro
                 throw;
             }
 
+        }
+
+        /// <summary>
+        /// Awaits the response for at most the request's Timeout, then aborts the request.
+        /// </summary>
+        private static async Task<HttpWebResponse> AwaitResponseAsync(HttpWebRequest hwrkrequest)
+        {
+            Task<System.Net.WebResponse> tskresponse = hwrkrequest.GetResponseAsync();
+            if (await Task.WhenAny(tskresponse, Task.Delay(hwrkrequest.Timeout)) != tskresponse)
+            {
+                hwrkrequest.Abort();
+                throw new WebException("The operation has timed out.", WebExceptionStatus.Timeout);
+            }
+            return (HttpWebResponse) await tskresponse;
         }
 
         #endregion
