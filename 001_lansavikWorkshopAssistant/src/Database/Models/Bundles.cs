@@ -158,8 +158,8 @@ namespace lansavik.WorkshopAssistant.Database.Models
                 if (aDict.ContainsKey(aDB.ID))
                 {
                     bBundle = aDict[aDB.ID];
-                    // Name and description are refreshed; the contract link stays as it was first
-                    // stored.
+                    // Contract, name and description are refreshed.
+                    bBundle.ContractID = aDB.ContractID;
                     bBundle.Name = aDB.Name;
                     bBundle.Description = aDB.Description;
                 }

@@ -81,7 +81,8 @@ namespace lansavik.WorkshopAssistant.Database.Models
                 {
                     lNew = dicLocal[wlLot.ID];
 
-                    // Only Name is refreshed; ContractID keeps its local value.
+                    // ContractID and Name are refreshed.
+                    lNew.ContractID = wlLot.ContractID;
                     lNew.Name = wlLot.Name;
                 }
                 else

@@ -86,8 +86,8 @@ namespace lansavik.WorkshopAssistant.Database.Models
                 {
                     tarRec = dicTarget[srcRec.ID];
 
-                    // Only Name is copied on update. ContractID of an existing row keeps its local
-                    // value.
+                    // ContractID and Name are copied on update.
+                    tarRec.ContractID = srcRec.ContractID;
                     tarRec.Name = srcRec.Name;
                 }
                 // Insert row into local DB
