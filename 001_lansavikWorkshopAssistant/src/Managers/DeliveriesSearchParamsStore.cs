@@ -163,9 +163,9 @@ namespace lansavik.WorkshopAssistant.Managers
                             }
                         }
 
-                        // A file containing the JSON literal null deserialises to null, which
-                        // Store would then return.
-                        return JsonConvert.DeserializeObject<DataStore>(strJson);
+                        // An empty file or the JSON literal null deserialises to null, so an
+                        // empty data store is returned instead.
+                        return JsonConvert.DeserializeObject<DataStore>(strJson) ?? new DataStore();
                     }
                     else
                     {
