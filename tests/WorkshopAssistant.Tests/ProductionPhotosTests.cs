@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Threading;
 using lansavik.WorkshopAssistant.Host;
 using lansavik.WorkshopAssistant.ViewModels;
+using lansavik.WorkshopAssistant.ViewModels.ProductionPhotos;
 using lansavik.WorkshopAssistant.Views.ProductionPhotos;
 using WorkshopServer;
 using Xunit;
@@ -19,11 +20,17 @@ namespace lansavik.WorkshopAssistant.Tests
         {
             AppFixture.Start();
             Assert.True(SpinWait.SpinUntil(() => Phone.Main.Invoke(() => Database.Database.ProductionPhotosHeadings.Count > 0), 30000), "the first sync brought no photo headings");
+            return Open(() => new ProductionPhotosItemSearchView(), null);
+        }
+
+        /// <summary>A page as PushPage opens it: its view model's Init with objInit, then the push.</summary>
+        static Screen Open(Func<Xamarin.Forms.Page> fnView, object objInit)
+        {
             MethodInfo miInit = typeof(BaseViewModel).GetMethod("Init", BindingFlags.NonPublic | BindingFlags.Instance);
             return AppFixture.Open(() =>
             {
-                var v = new ProductionPhotosItemSearchView();
-                miInit.Invoke(v.BindingContext, new object[] { null });
+                var v = fnView();
+                miInit.Invoke(v.BindingContext, new[] { objInit });
                 return v;
             });
         }
@@ -118,6 +125,36 @@ namespace lansavik.WorkshopAssistant.Tests
             Assert.Equal("Welding inspection", pStored.HeadingText);
             Assert.Equal(("image/jpeg", 640, 480), (pStored.MimeType, pStored.Width ?? 0, pStored.Height ?? 0));
             Assert.Equal(File.ReadAllBytes(SeedPhoto("photo2.jpg")), pStored.PhotoBytes);
+        }
+
+        [Fact]
+        public void APhotoTakenAfterTheThumbnailsFailedIsAddedToTheListAndTheServer()
+        {
+            AppFixture.Start();
+            int intProcess = AppFixture.Store.SearchItemsBarcode("C1001", null)[0].ProcessID;
+            string strUrl = Settings.SyncUrl, strNotes = "After a failed download " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Screen s;
+            Settings.SyncUrl = "http://127.0.0.1:1";
+            try
+            {
+                s = Open(() => new ProductionPhotosPhotoListView(), new ProductionPhotosPhotoListViewModel.InitData(1001, intProcess));
+                Assert.StartsWith("There was an error downloading production photo thumbnails.", s.Dialog.Message);
+                s.Answer("OK");
+            }
+            finally
+            {
+                Settings.SyncUrl = strUrl;
+            }
+
+            s.Execute("photo " + SeedPhoto("photo1.jpg"));
+            s.Execute($"tap {s.Find("Take Photo", "button")}");
+            s.Execute($"pick {s.Find("Welding inspection", "picker")} Welding inspection");
+            s.Execute($"type {s.Find("Enter notes", "editor")} {strNotes}");
+            s.Execute($"tap {s.Find("Save", "button")}");
+
+            Assert.True(s.WaitFor(strNotes));
+            Assert.Contains("carousel item 1 (shown)", s.Render());
+            Assert.Single(AppFixture.Store.GetProductionPhotos(1001, intProcess, false), p => p.BodyText == strNotes);
         }
 
         [Fact]
