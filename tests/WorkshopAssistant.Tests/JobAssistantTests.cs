@@ -249,6 +249,42 @@ namespace lansavik.WorkshopAssistant.Tests
         }
 
         [Fact]
+        public void J4_AScannedQuantityUsedUpByOneJobAddsNothingMoreToAnotherAlreadyChosen()
+        {
+            // W201 has two Welding jobs, 1B1 (5003) then 1B2 (5012). With 1B2 chosen and one unit of 1B1 put back, a
+            // scan for one unit takes that unit of 1B1 and leaves 1B2 as it was chosen. Nothing is started, so the
+            // units stay available for J8's case.
+            int intAvailable1B1, intAvailable1B2;
+            lock (St.Sync)
+            {
+                var lstJobs = St.JobsFromWorkOrderBarcode("W201", new[] { 3 }).Jobs;
+                (intAvailable1B1, intAvailable1B2) = (lstJobs.Single(j => j.ProductionWorkOrderProcessID == 5003).Quantity, lstJobs.Single(j => j.ProductionWorkOrderProcessID == 5012).Quantity);
+            }
+            WithConfig(c => c.EnableShiftOperations = false, () =>
+            {
+                var emp = Phone.Main.Invoke(() => WorkshopAssistant.Database.Database.Employees.ToList().First(e => e.ID == 2));
+                Phone.Main.Invoke(() => SelectorStore.UpdateConfig(emp, null, WorkshopAssistant.Database.Database.Processes.ToList().First(p => p.ID == 3)));
+                try
+                {
+                    Screen s = OpenList();
+                    Row(s, "Alice Fitter");
+                    Tap(s, "Scan", "button");
+                    Assert.Contains($"entry   \"{intAvailable1B1 + intAvailable1B2}\"", s.Execute("scan W201"));
+                    Quantity(s, intAvailable1B1 + 1);
+                    Row(s, $"{intAvailable1B1} · 1B1 · B1 · C100 · Welding");
+                    Tap(s, "Remove One", "button");
+                    Tap(s, "Scan", "button");
+                    Assert.Contains($"entry   \"{intAvailable1B2}\"", s.Execute("scan W201"));
+                    Quantity(s, 1);
+                    string strScreen = s.Render();
+                    Assert.Contains($"row     {intAvailable1B2 - 1} · 1B2 · B1 · C100 · Welding", strScreen.Substring(0, strScreen.IndexOf("Selected Items")));
+                    Assert.Contains("row     1 · 1B2 · B1 · C100 · Welding", strScreen.Substring(strScreen.IndexOf("Selected Items")));
+                }
+                finally { Phone.Main.Invoke(() => SelectorStore.UpdateConfig(emp, null, null)); }
+            });
+        }
+
+        [Fact]
         public void J4_TheFilterScreenLoadsTheContractsLookupsAndFindsJobs()
         {
             int intBefore = Held(st => st.StartedJobs(1), 5041);
