@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using lansavik.WorkshopAssistant.Host;
 using lansavik.WorkshopAssistant.Managers;
@@ -281,6 +283,24 @@ namespace lansavik.WorkshopAssistant.Tests
                     Assert.Contains("row     1 · 1B2 · B1 · C100 · Welding", strScreen.Substring(strScreen.IndexOf("Selected Items")));
                 }
                 finally { Phone.Main.Invoke(() => SelectorStore.UpdateConfig(emp, null, null)); }
+            });
+        }
+
+        [Fact]
+        public void J4_AScanFromTheListWorksWithTheSelectionsFileLeftEmptyAndEndsOnBack()
+        {
+            // an interrupted save can leave the last choices' file empty; the app reads it at start (Load, as then)
+            AppFixture.Start();
+            File.WriteAllText(Path.Combine(AppFixture.DataFolder, "UserSelections.json"), "");
+            typeof(SelectorStore).GetMethod("Load", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            WithConfig(c => c.EnableShiftOperations = false, () =>
+            {
+                Screen s = OpenList();
+                Row(s, "Alice Fitter");
+                Assert.Contains("(CameraBarcodeScanner)", Tap(s, "Scan", "button"));
+                string strScreen = s.Execute("back");
+                Assert.Contains("(EmployeeListView)", strScreen);
+                Assert.Contains("Scan (disabled)", strScreen);
             });
         }
 
