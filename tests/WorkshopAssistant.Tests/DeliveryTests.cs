@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using lansavik.WorkshopAssistant.Host;
 using lansavik.WorkshopAssistant.Server;
@@ -180,7 +181,10 @@ namespace lansavik.WorkshopAssistant.Tests
             Guid gID = LocalID(strName);
             AppFixture.AddBarcode(s, "c1001q2");
 
-            // the item search offers the route's items not on the note yet, whatever filters were kept from before
+            // the item search offers the route's items not on the note yet, whatever filters were kept from before,
+            // even from a file an interrupted save left empty (read as at the app's start)
+            File.WriteAllText(Path.Combine(AppFixture.DataFolder, "DeliverySearchSelections.json"), "");
+            typeof(Managers.DeliveriesSearchParamsStore).GetField("ms_dsStore", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Assert.Contains("(ItemSearchView)", s.Execute($"tap {s.Find("Search", "button")}"));
             foreach (string strFilter in new[] { "[[All] | Phase", "[[All] | Lot", "[[All] | B1", "[[All] | Cutting", "[[All] | Workshop Bay" })
                 s.Execute($"pick {s.Find(strFilter, "picker")} [All]");
