@@ -187,12 +187,16 @@ namespace lansavik.WorkshopAssistant.Tests
             var s = AppFixture.Start();
             var st = AppFixture.Store;
             string strMask;
+            Assert.Equal("Sync status: Idle", SyncNow(s));   // the phone holds every row before the server changes some
             lock (st.Sync)
             {
                 strMask = st.Seed.Config.ProductionDeliveryNoteConfig.StorageMask;
                 st.Seed.Capabilities.Remove("Loading");
                 st.Seed.Config.ProductionDeliveryNoteConfig.StorageMask = "TST-#####";
                 st.Seed.Trailers.Add(new SyveTro.Models.Trailer { ID = 9901, Name = "Admin test trailer" });
+                // rows the phone already holds, changed on the server
+                (st.Seed.Addresses[0].Line1, st.Seed.Addresses[0].Email) = ("2 Riverside Road", "office@riverside.example");
+                (st.Seed.Lots[1].ContractID, st.Seed.Phases[2].ContractID, st.Seed.Bundles[2].ContractID, st.Seed.EmployeeRates[2].IsDefault) = (3, 3, 3, true);
             }
             try
             {
@@ -203,6 +207,9 @@ namespace lansavik.WorkshopAssistant.Tests
                 Assert.DoesNotContain("Truck Loading", strScreen);
                 Assert.Equal("TST-#####", Settings.ProductionDeliveryNote_StorageMask);
                 Assert.Contains(DB.Load<Database.Models.Trailer>(), t => t.ID == 9901);
+                Assert.Contains(DB.Load<Database.Models.Address>(), a => a.ID == 1 && a.Line1 == "2 Riverside Road" && a.Email == "office@riverside.example");
+                Assert.Equal((3, 3, 3, true), (DB.Load<Database.Models.Lot>().Single(l => l.ID == 2).ContractID, DB.Load<Database.Models.Phase>().Single(p => p.ID == 9).ContractID,
+                    DB.Load<Database.Models.Bundle>().Single(b => b.ID == 3).ContractID, DB.Load<Database.Models.EmployeeHourlyRate>().Single(r => r.ID == 3).IsDefault));
                 lock (st.Sync)
                 {
                     var d = st.Seed;
@@ -221,6 +228,8 @@ namespace lansavik.WorkshopAssistant.Tests
                     st.Seed.Capabilities.Add("Loading");
                     st.Seed.Config.ProductionDeliveryNoteConfig.StorageMask = strMask;
                     st.Seed.Trailers.RemoveAll(t => t.ID == 9901);
+                    (st.Seed.Addresses[0].Line1, st.Seed.Addresses[0].Email) = ("Riverside Road", "site@riverside.example");
+                    (st.Seed.Lots[1].ContractID, st.Seed.Phases[2].ContractID, st.Seed.Bundles[2].ContractID, st.Seed.EmployeeRates[2].IsDefault) = (2, 2, 2, false);
                 }
                 Assert.Equal("Sync status: Idle", SyncNow(s));
             }
