@@ -518,6 +518,39 @@ namespace lansavik.WorkshopAssistant.Tests
         }
 
         [Fact]
+        public void J8_AScannedQuantityUsedUpByOneJobAssignsNothingMoreOfAnotherAlreadyChosen()
+        {
+            // as in J4: W201's Welding jobs 1B1 (5003) then 1B2 (5012), with 1B2 chosen and one unit of 1B1 put back
+            int intAvailable1B1, intAvailable1B2;
+            lock (St.Sync)
+            {
+                var lstJobs = St.JobsFromWorkOrderBarcode("W201", new[] { 3 }).Jobs;
+                (intAvailable1B1, intAvailable1B2) = (lstJobs.Single(j => j.ProductionWorkOrderProcessID == 5003).Quantity, lstJobs.Single(j => j.ProductionWorkOrderProcessID == 5012).Quantity);
+            }
+            int intBefore1B1 = Held(st => st.AssignedJobs(3), 5003), intBefore1B2 = Held(st => st.AssignedJobs(3), 5012);
+            Screen s = OpenList();
+            Actions(s, "Sam Supervisor");
+            Tap(s, "Assign Jobs", "tap");
+            Row(s, "Bob Welder");
+            Tap(s, "Assign Work", "button");
+            Row(s, "Welding");
+            Tap(s, "Next", "button");
+            Tap(s, "Scan", "button");
+            Assert.Contains($"entry   \"{intAvailable1B1 + intAvailable1B2}\"", s.Execute("scan W201"));
+            Quantity(s, intAvailable1B1 + 1);
+            Row(s, $"{intAvailable1B1} · 1B1 · B1 · C100 · Welding");
+            Tap(s, "Remove One", "button");
+            Tap(s, "Scan", "button");
+            Assert.Contains($"entry   \"{intAvailable1B2}\"", s.Execute("scan W201"));
+            Quantity(s, 1);
+            string strScreen = s.Render();
+            Assert.Contains($"row     {intAvailable1B2 - 1} · 1B2 · B1 · C100 · Welding", strScreen.Substring(0, strScreen.IndexOf("Selected Items")));
+            Assert.Contains("row     1 · 1B2 · B1 · C100 · Welding", strScreen.Substring(strScreen.IndexOf("Selected Items")));
+            Assert.Contains("(EmployeeListView)", Tap(s, "Assign", "button"));
+            Assert.Equal((intBefore1B1 + intAvailable1B1, intBefore1B2 + 1), (Held(st => st.AssignedJobs(3), 5003), Held(st => st.AssignedJobs(3), 5012)));
+        }
+
+        [Fact]
         public void J9_ASupervisorClearsTheAssignedWorkOfTheChosenEmployees()
         {
             Arrange(st => st.AssignJobs(new JobAssignRequest { AssignedBy = 1, AssignedTo = new List<int> { 3, 4 }, Jobs = new List<Job> { J(5006, 1001, 1) } }));
