@@ -79,6 +79,7 @@ namespace lansavik.WorkshopAssistant.Tests
         {
             string strTag = AppFixture.NewName("J12");
             Guid gOne = Guid.NewGuid(), gTwo = Guid.NewGuid();
+            Screen s = AppFixture.Start();
             OnServer(st =>
             {
                 st.SaveDelivery(new WDelivery { ID = gOne, Name = strTag + " one", SourceFacilityID = 1, DestLocationTypeID = LocationTypeEnum.ErectionSite, DestLocationID = 13,
@@ -88,7 +89,6 @@ namespace lansavik.WorkshopAssistant.Tests
                 return st.SyncDeliveryItems(gTwo, new List<WDeliveryItem> { new WDeliveryItem { ID = Guid.NewGuid(), SortOrder = 1, Barcode = "C1003Q2" },
                     new WDeliveryItem { ID = Guid.NewGuid(), SortOrder = 2, Barcode = "C1005Q1" } });
             });
-            Screen s = AppFixture.Start();
             s.Execute("toolbar Sync Now");
             WaitFor(() => Phone.Main.Invoke(() => Database.Database.Deliveries.Count(d => d.Name.StartsWith(strTag)) == 2), "the sync brought no server notes");
 
@@ -113,7 +113,9 @@ namespace lansavik.WorkshopAssistant.Tests
             Assert.Contains("row     2 · 1C1 · UC 203x203x46", strScreen);
             Assert.Contains("row     1 · 2P1 · Cleat plate 10mm", strScreen);
 
-            // a change made on the server reaches the list at the next sync
+            // a change made on the server reaches the list at the next sync, also when a list hides the note
+            s.Execute("back");
+            s.Execute($"pick {s.Find("[[All] | Storage", "picker")} Storage");
             OnServer(st =>
             {
                 WDelivery d = st.Deliveries(false).Single(x => x.ID == gOne);
@@ -125,6 +127,7 @@ namespace lansavik.WorkshopAssistant.Tests
             s = OpenList();
             s.Execute($"type {s.Find("Search Delivery Names", "search")} {strTag}");
             Assert.True(s.WaitFor(strTag + " renamed"), "the server's change did not reach the list");
+            Assert.Equal(strTag + " renamed", Phone.Main.Invoke(() => Database.Database.Load<Database.Models.Delivery>().Single(d => d.ID == gOne).Name));
         }
 
         [Fact]
