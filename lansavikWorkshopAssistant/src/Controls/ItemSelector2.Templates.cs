@@ -4,7 +4,7 @@ namespace lansavik.WorkshopAssistant.Controls
 {
     public partial class ItemSelector2 : ContentView
     {
-        // Named elements created by the InitializeComponent in JobSelector2.xaml.cs.
+        // Named elements created by the InitializeComponent in ItemSelector2.Layout.cs.
         private Label lblLeftItemsTitle;
         private Grid gPaging;
         private Button butPageBackward;
