@@ -221,7 +221,7 @@ namespace lansavik.WorkshopAssistant.Controls
 
             // Determin hw much space the line will take
             double dblTotalWidth = 0;
-            double dblSpaceAvailap;
+            double dblSpaceAvailable;
             double dblCurrX = 0;
             double dblHeight = 0;
             foreach (KeyValuePair<View, SizeRequest> kvpLayout in lstLine)
@@ -231,13 +231,13 @@ namespace lansavik.WorkshopAssistant.Controls
             // Account for padding
             dblTotalWidth += ((lstLine.Count - 1) * Spacing);
             // Calculate how much each thing we display can grow
-            dblSpaceAvailap = (width - dblTotalWidth) / (lstLine.Count);
+            dblSpaceAvailable = (width - dblTotalWidth) / (lstLine.Count);
 
             // Now organize the line
             foreach (KeyValuePair<View, SizeRequest> kvpLayout in lstLine)
             {
-                retVal.Add(new Tuple<View, Rectangle>(kvpLayout.Key, new Rectangle(dblCurrX, dblCurrY, kvpLayout.Value.Request.Width + dblSpaceAvailap, kvpLayout.Value.Request.Height)));
-                dblCurrX += kvpLayout.Value.Request.Width + dblSpaceAvailap + Spacing;
+                retVal.Add(new Tuple<View, Rectangle>(kvpLayout.Key, new Rectangle(dblCurrX, dblCurrY, kvpLayout.Value.Request.Width + dblSpaceAvailable, kvpLayout.Value.Request.Height)));
+                dblCurrX += kvpLayout.Value.Request.Width + dblSpaceAvailable + Spacing;
                 dblHeight = Math.Max(dblHeight, kvpLayout.Value.Request.Height);
             }
 

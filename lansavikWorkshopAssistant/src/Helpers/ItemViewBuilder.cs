@@ -63,7 +63,7 @@ namespace lansavik.WorkshopAssistant.Helpers
 
             Grid grdUnresolvedLayout;
             Grid grdResolvedLayout;
-            Grid grdFailedlLayout;
+            Grid grdFailedLayout;
 
             // Items with the correct number of columns to match the header, even those that aren't filled in
             // till later
@@ -91,15 +91,15 @@ namespace lansavik.WorkshopAssistant.Helpers
 
 
             // Items where we resolved the barcode but with an error
-            grdFailedlLayout = BuildGrid(3, afldFields.GetLength(1), false, false, true);
-            grdFailedlLayout.Children.Add(BuildStaticLabel("---", strStyleFailed), 0, 0);
-            grdFailedlLayout.Children.Add(BuildBoundLabel(nameof(LoadingItem.Barcode), strStyleFailed), 1, 0);
-            grdFailedlLayout.Children.Add(BuildBoundLabel(nameof(LoadingItem.ResolveError), strStyleFailed), 2, 0);
+            grdFailedLayout = BuildGrid(3, afldFields.GetLength(1), false, false, true);
+            grdFailedLayout.Children.Add(BuildStaticLabel("---", strStyleFailed), 0, 0);
+            grdFailedLayout.Children.Add(BuildBoundLabel(nameof(LoadingItem.Barcode), strStyleFailed), 1, 0);
+            grdFailedLayout.Children.Add(BuildBoundLabel(nameof(LoadingItem.ResolveError), strStyleFailed), 2, 0);
 
             // Fill in the invisible rest of the grid we need to match the widths of all the items to the header
             for (int intY = 1; intY < afldFields.GetLength(1); intY++)
                 for (int intX = 0; intX < 3; intX++)
-                    grdFailedlLayout.Children.Add(BuildStaticLabel(" ", strStyleFailed), intX, intY);
+                    grdFailedLayout.Children.Add(BuildStaticLabel(" ", strStyleFailed), intX, intY);
 
 
             BoxView bvBoxView = new BoxView()
@@ -114,11 +114,11 @@ namespace lansavik.WorkshopAssistant.Helpers
             // Add to the overall grid
             grdGrid.Children.Add(grdUnresolvedLayout, 0, 0);
             grdGrid.Children.Add(grdResolvedLayout, 0, 0);
-            grdGrid.Children.Add(grdFailedlLayout, 0, 0);
+            grdGrid.Children.Add(grdFailedLayout, 0, 0);
 
             grdGrid.Children.Add(bvBoxView, 0, 1);
 
-            return (grdGrid, grdUnresolvedLayout, grdResolvedLayout, grdFailedlLayout);
+            return (grdGrid, grdUnresolvedLayout, grdResolvedLayout, grdFailedLayout);
         }
         #endregion
     }

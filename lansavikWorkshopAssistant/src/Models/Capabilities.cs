@@ -30,11 +30,11 @@ namespace lansavik.WorkshopAssistant.Models
         /// Raises PropertyChanged only when the value actually changes, so repeated Update calls
         /// with equal values cause no UI refresh.
         /// </summary>
-        private bool SetValue<T>(ref T tSTore, T tValue, string strProperty)
+        private bool SetValue<T>(ref T tStore, T tValue, string strProperty)
         {
-            if (!object.Equals(tSTore, tValue))
+            if (!object.Equals(tStore, tValue))
             {
-                tSTore = tValue;
+                tStore = tValue;
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(strProperty));
                 return true;
             }

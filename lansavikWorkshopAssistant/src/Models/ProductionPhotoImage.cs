@@ -107,11 +107,11 @@ namespace lansavik.WorkshopAssistant.Models
             NeedsUpload = true;
         }
 
-        private bool SetValue<T>(ref T tSTore, T tValue, string strProperty)
+        private bool SetValue<T>(ref T tStore, T tValue, string strProperty)
         {
-            if (!object.Equals(tSTore, tValue))
+            if (!object.Equals(tStore, tValue))
             {
-                tSTore = tValue;
+                tStore = tValue;
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(strProperty));
                 return true;
             }

@@ -387,8 +387,8 @@ namespace lansavik.WorkshopAssistant.ViewModels
                     {
                         UTF8Encoding utUTF8NoBOM = new UTF8Encoding(false);
 
-                        byte[] byteDecrypedBytes = Security.DecryptBytes(Convert.FromBase64String(strProvisioningCode));
-                        ProvisioningBarcode pbCode = JsonConvert.DeserializeObject<ProvisioningBarcode>(utUTF8NoBOM.GetString(byteDecrypedBytes));
+                        byte[] abytDecryptedBytes = Security.DecryptBytes(Convert.FromBase64String(strProvisioningCode));
+                        ProvisioningBarcode pbCode = JsonConvert.DeserializeObject<ProvisioningBarcode>(utUTF8NoBOM.GetString(abytDecryptedBytes));
 
 
                         this.SyncUrl = pbCode.SyncUrl;

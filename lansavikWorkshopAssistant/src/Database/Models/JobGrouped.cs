@@ -48,7 +48,7 @@ namespace lansavik.WorkshopAssistant.Database.Models
 
         private List<JobQuantity> m_lstJobQuantities = new List<JobQuantity>();
 
-        private int m_intQuanitity;
+        private int m_intQuantity;
 
         private bool m_blnQuantityDirty = true;
 
@@ -501,17 +501,17 @@ namespace lansavik.WorkshopAssistant.Database.Models
             {
                 if(m_blnQuantityDirty)
                 {
-                    m_intQuanitity = 0;
+                    m_intQuantity = 0;
 
                     foreach(JobQuantity jqItem in m_lstJobQuantities)
                     {
-                        m_intQuanitity += jqItem.Quantity;
+                        m_intQuantity += jqItem.Quantity;
                     }
 
                     m_blnQuantityDirty = false;
                 }
 
-                return m_intQuanitity;
+                return m_intQuantity;
             }
         }
 

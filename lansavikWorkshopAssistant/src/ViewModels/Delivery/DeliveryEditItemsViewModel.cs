@@ -98,9 +98,9 @@ namespace lansavik.WorkshopAssistant.ViewModels.Delivery
                 DeliveryItems.Save();
                 SyncManager.TriggerSync(SyncManager.SyncComponents.Deliveries);
             }
-            else if (returnedData is List<ItemSearchResult> iResultLIst && iResultLIst != null && iResultLIst.Count > 0)
+            else if (returnedData is List<ItemSearchResult> lstResults && lstResults != null && lstResults.Count > 0)
             {
-                foreach (ItemSearchResult iSub in iResultLIst)
+                foreach (ItemSearchResult iSub in lstResults)
                 {
                     diNew = DeliveryItem.FromWebService(this.Delivery.ID, iSub);
                     this.AddDeliveryItem(diNew);

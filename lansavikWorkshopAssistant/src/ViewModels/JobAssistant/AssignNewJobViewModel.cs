@@ -322,7 +322,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                 SelectedJobs.Clear();
                 await PopToPage<EmployeeListView>();
             }
-            catch (Exception errerr) { await DisplayAlert("Error", errerr.Message, "OK"); }
+            catch (Exception ex) { await DisplayAlert("Error", ex.Message, "OK"); }
             finally { SetLoadingComplete(); }
         } // End method DoAssign
 
@@ -498,7 +498,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                         break;
                 }
             }
-            catch (Exception errerr) { await DisplayAlert("Error", errerr.Message, "OK"); }
+            catch (Exception ex) { await DisplayAlert("Error", ex.Message, "OK"); }
             finally { SetLoadingComplete(); } // End try/catch/finally
         } // End method PerformBarcodeSearch
 
@@ -519,7 +519,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                 }
                 SetJobsSource(lstJobs);
             }
-            catch (Exception errerr) { await DisplayAlert("Error", errerr.Message, "OK"); }
+            catch (Exception ex) { await DisplayAlert("Error", ex.Message, "OK"); }
             finally { SetLoadingComplete(); }
         } // End method PerformFilteredSearch
 
@@ -539,7 +539,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                 }
                 SetJobsSource(lstJobs);
             }
-            catch (Exception errerr) { await DisplayAlert("Error", errerr.Message, "OK"); }
+            catch (Exception ex) { await DisplayAlert("Error", ex.Message, "OK"); }
             finally { SetLoadingComplete(); }
         } // End method PerformSearch
 
@@ -561,7 +561,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.JobAssistant
                     }
                     SetJobsSource(lstJobs);
                 }
-                catch (Exception errerr) { await DisplayAlert("Error", errerr.Message, "OK"); }
+                catch (Exception ex) { await DisplayAlert("Error", ex.Message, "OK"); }
                 finally { SetLoadingComplete(); }
             } // End if
         } // End method PopulateJobs
