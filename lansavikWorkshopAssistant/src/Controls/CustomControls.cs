@@ -651,9 +651,9 @@ namespace lansavik.WorkshopAssistant.Controls
             }
         }
 
-        private void AddItems(System.Collections.IList lstEmployees, int intStartIndex)
+        private void AddItems(System.Collections.IList lstItems, int intStartIndex)
         {
-            foreach (T item in lstEmployees)
+            foreach (T item in lstItems)
             {
                 SelectableItem<T> siSelectable = null;
 

@@ -6,7 +6,7 @@ namespace lansavik.WorkshopAssistant.Controls
     public partial class ItemSelector2
     {
         #region Private member
-        private sealed partial class mo
+        private sealed partial class PhaseToggleTemplate
         {
             /// <summary>
             /// Builds one row cell: a five-column grid of bound labels over a 1-unit separator row,

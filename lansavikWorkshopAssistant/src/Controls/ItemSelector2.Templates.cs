@@ -73,7 +73,7 @@ namespace lansavik.WorkshopAssistant.Controls
 
             internal object LoadDataTemplate()
             {
-                return new mo { root = root }.LoadDataTemplate();
+                return new PhaseToggleTemplate { root = root }.LoadDataTemplate();
             }
         }
 
@@ -110,7 +110,7 @@ namespace lansavik.WorkshopAssistant.Controls
             }
         }
 
-        private sealed partial class mo
+        private sealed partial class PhaseToggleTemplate
         {
             internal ItemSelector2 root;
         }

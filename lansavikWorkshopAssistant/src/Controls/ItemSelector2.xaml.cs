@@ -429,9 +429,9 @@ namespace lansavik.WorkshopAssistant.Controls
                 // One unit is taken from each selected group, and each extracted job raises an Add
                 // event that updates both sides.
                 IEnumerable<Job> lstExtract = jgLeft.ExtractItemList(1);
-                foreach (Job jmsg in lstExtract)
+                foreach (Job jJob in lstExtract)
                 {
-                    m_ocSelectedItems.Add(jmsg);
+                    m_ocSelectedItems.Add(jJob);
                 }
             }
 
@@ -755,13 +755,13 @@ namespace lansavik.WorkshopAssistant.Controls
             while ((intIndex < m_ocSelectedItems.Count) && (intQuantity > 0))
             {
                 // Test to see if the item is a match
-                Job msgTest = m_ocSelectedItems[intIndex];
-                if (jgRightEntry.Match(msgTest))
+                Job jTest = m_ocSelectedItems[intIndex];
+                if (jgRightEntry.Match(jTest))
                 {
                     // Example: a job with Quantity 5 and 2 to remove. A copy with Quantity 2 comes
                     // off the right group and goes to the left, and the original keeps 3 and stays
                     // selected.
-                    if (intQuantity < msgTest.Quantity)
+                    if (intQuantity < jTest.Quantity)
                     {
                         // This is a special case, decrement by less than the full amount
                         // of the job we have listed. In this case, we need to decrement
@@ -769,16 +769,16 @@ namespace lansavik.WorkshopAssistant.Controls
                         // a partial amount of the singular job will remain on the right side.
 
                         // Duplicate the item
-                        Job msgCopy = msgTest.Duplicate();
+                        Job jCopy = jTest.Duplicate();
                         // Only the copy carries the removed amount. The original job object stays
                         // in m_ocSelectedItems with its quantity reduced in place.
-                        msgCopy.Quantity = intQuantity;
+                        jCopy.Quantity = intQuantity;
                         // The group is changed directly because a partial reduction raises no
                         // CollectionChanged event on m_ocSelectedItems.
-                        jgRightEntry.Remove(msgCopy);
+                        jgRightEntry.Remove(jCopy);
 
                         // Also reduce the amount by the left, change the quantity, and move to the left.
-                        msgTest.Quantity -= intQuantity;
+                        jTest.Quantity -= intQuantity;
                         intQuantity = 0;
 
                         // Now add the item in the left corresponding grouping. If it is not the matching
@@ -787,9 +787,9 @@ namespace lansavik.WorkshopAssistant.Controls
                         {
                             // Only the first matching left group receives the copy. With no match,
                             // the split-off quantity appears on neither side.
-                            if (jgLeft.Match(msgCopy))
+                            if (jgLeft.Match(jCopy))
                             {
-                                jgLeft.Add(msgCopy);
+                                jgLeft.Add(jCopy);
                                 break;  // We found it, get out.
                             }
                         }
@@ -801,11 +801,11 @@ namespace lansavik.WorkshopAssistant.Controls
                     {
                         // This happens if the grouping will be complete
                         // removed from the selected list.
-                        intQuantity -= msgTest.Quantity;
+                        intQuantity -= jTest.Quantity;
                         // The index is not advanced because removal shifts the next job into this
                         // slot. The Remove raises CollectionChanged, which moves the job from the
                         // right group back to the left.
-                        m_ocSelectedItems.Remove(msgTest);  // This should just decrement the index by one
+                        m_ocSelectedItems.Remove(jTest);  // This should just decrement the index by one
                     }
                 }
                 else
@@ -825,9 +825,9 @@ namespace lansavik.WorkshopAssistant.Controls
         {
             // Extract the item list
             IEnumerable<Job> lstExtract = jgLeftEntry.ExtractItemList(intQuantity);
-            foreach (Job jmsg in lstExtract)
+            foreach (Job jJob in lstExtract)
             {
-                m_ocSelectedItems.Add(jmsg);
+                m_ocSelectedItems.Add(jJob);
             }
         }
 

@@ -274,18 +274,18 @@ namespace lansavik.WorkshopAssistant.Controls
 						}
 					}
 
-					Size si = lo.GetRequestMax();
-					Size sm = lo.GetMinimumMax();
-					Size ss = lo.GetRequestTotal();
+					Size sRequestMax = lo.GetRequestMax();
+					Size sMinimumMax = lo.GetMinimumMax();
+					Size sRequestTotal = lo.GetRequestTotal();
 					double
 						dblAvailWidth = width - m_dblSpacing * (lo.Cols - 1),
 						dblAvailHeight = height - m_dblSpacing * (lo.Rows - 1),
-						dblTotWidth = ss.Width + m_dblSpacing * (lo.Cols - 1),
-						dblTotHeight = ss.Height + m_dblSpacing * (lo.Rows - 1);
+						dblTotWidth = sRequestTotal.Width + m_dblSpacing * (lo.Cols - 1),
+						dblTotHeight = sRequestTotal.Height + m_dblSpacing * (lo.Rows - 1);
 
 					// These two are final sizes and spacing of the buttons
-					dblCurWidth = si.Width;
-					dblCurHeight = si.Height;
+					dblCurWidth = sRequestMax.Width;
+					dblCurHeight = sRequestMax.Height;
 
 					// Buttons keep their largest request unless the total does not fit. In that
 					// case each button shrinks to an equal share of the space left after spacing.
@@ -294,8 +294,8 @@ namespace lansavik.WorkshopAssistant.Controls
 
 					// A button is never made smaller than the largest minimum, even if the grid
 					// then overflows the given size.
-					if (dblCurWidth < sm.Width) dblCurWidth = sm.Width;
-					if (dblCurHeight < sm.Height) dblCurHeight = sm.Height;
+					if (dblCurWidth < sMinimumMax.Width) dblCurWidth = sMinimumMax.Width;
+					if (dblCurHeight < sMinimumMax.Height) dblCurHeight = sMinimumMax.Height;
 
 
 					dblX = (width - (dblCurWidth * lo.Cols) - m_dblSpacing * (lo.Cols - 1)) / 2;

@@ -263,10 +263,10 @@ namespace lansavik.WorkshopAssistant.ViewModels
 		{
 			var lstContracts     = new ObservableCollection<Contract>();
 			var lstProcesses     = new ObservableCollection<Process>();
-			var lststrLocations  = new ObservableCollection<ItemLocation>();
+			var lstLocations     = new ObservableCollection<ItemLocation>();
 			var lstPhases        = new ObservableCollection<Phase>();
-			var lststrLots       = new ObservableCollection<Lot>();
-			var lststrBundles    = new ObservableCollection<Bundle>();
+			var lstLots          = new ObservableCollection<Lot>();
+			var lstBundles       = new ObservableCollection<Bundle>();
 
 			Contract cContractExisting;
 
@@ -297,15 +297,15 @@ namespace lansavik.WorkshopAssistant.ViewModels
 			var	pProcess = DeliveriesSearchParamsStore.ProcessID != null ? Process.GetFromList(DeliveriesSearchParamsStore.ProcessID.Value, lstProcesses) : null;
 
 
-			lststrLocations.Add(ItemLocation.All);
+			lstLocations.Add(ItemLocation.All);
 			foreach (var location in Database.Database.ItemLocations)
-				lststrLocations.Add(location);
+				lstLocations.Add(location);
 
-			var strLocation = DeliveriesSearchParamsStore.ItemLocationID != null ? ItemLocation.GetFromList(DeliveriesSearchParamsStore.ItemLocationID.Value, lststrLocations) : null;
+			var ilLocation = DeliveriesSearchParamsStore.ItemLocationID != null ? ItemLocation.GetFromList(DeliveriesSearchParamsStore.ItemLocationID.Value, lstLocations) : null;
 
-			Phase  lstPhaseExisting;
-			Lot    strLotExisting;
-			Bundle strBundleExisting;
+			Phase  pPhaseExisting;
+			Lot    lLotExisting;
+			Bundle bBundleExisting;
 
 			// Phases, lots and bundles are listed only under a concrete contract. With "All"
 			// contracts, each list holds just its "All" entry and any saved phase, lot or bundle
@@ -317,34 +317,34 @@ namespace lansavik.WorkshopAssistant.ViewModels
 					if (phase.ContractID == cContractExisting.ID)
 						lstPhases.Add(phase);
 
-				lstPhaseExisting = DeliveriesSearchParamsStore.PhaseID != null ? Phase.GetFromList(DeliveriesSearchParamsStore.PhaseID.Value, lstPhases) : null;
+				pPhaseExisting = DeliveriesSearchParamsStore.PhaseID != null ? Phase.GetFromList(DeliveriesSearchParamsStore.PhaseID.Value, lstPhases) : null;
 
 
-				lststrLots.Add(Lot.All);
+				lstLots.Add(Lot.All);
 				foreach (var lot in Database.Database.Lots)
 					if (lot.ContractID == cContractExisting.ID)
-						lststrLots.Add(lot);
+						lstLots.Add(lot);
 
-				strLotExisting = DeliveriesSearchParamsStore.LotID != null ? Lot.GetFromList(DeliveriesSearchParamsStore.LotID.Value, lststrLots) : null;
+				lLotExisting = DeliveriesSearchParamsStore.LotID != null ? Lot.GetFromList(DeliveriesSearchParamsStore.LotID.Value, lstLots) : null;
 
 
-				lststrBundles.Add(Bundle.All);
-				foreach (var lot in Database.Database.Bundles)
-					if (lot.ContractID == cContractExisting.ID)
-						lststrBundles.Add(lot);
+				lstBundles.Add(Bundle.All);
+				foreach (var bundle in Database.Database.Bundles)
+					if (bundle.ContractID == cContractExisting.ID)
+						lstBundles.Add(bundle);
 
-				strBundleExisting = DeliveriesSearchParamsStore.BundleID != null ? Bundle.GetFromList(DeliveriesSearchParamsStore.BundleID.Value, lststrBundles) : null;
+				bBundleExisting = DeliveriesSearchParamsStore.BundleID != null ? Bundle.GetFromList(DeliveriesSearchParamsStore.BundleID.Value, lstBundles) : null;
 			}
 			else
 			{
 				lstPhases.Add(Phase.All);
-				lstPhaseExisting = null;
+				pPhaseExisting = null;
 
-				lststrLots.Add(Lot.All);
-				strLotExisting = null;
+				lstLots.Add(Lot.All);
+				lLotExisting = null;
 				
-				lststrBundles.Add(Bundle.All);
-				strBundleExisting = null;
+				lstBundles.Add(Bundle.All);
+				bBundleExisting = null;
 			}
 
 
@@ -352,10 +352,10 @@ namespace lansavik.WorkshopAssistant.ViewModels
 			// its picker's item source when it is set.
 			Contracts     = lstContracts;
 			Processes     = lstProcesses;
-			ItemLocations = lststrLocations;
+			ItemLocations = lstLocations;
 			Phases        = lstPhases;
-			Lots          = lststrLots;
-			Bundles       = lststrBundles;
+			Lots          = lstLots;
+			Bundles       = lstBundles;
 
 			// The field is assigned directly so that the FilterSelectedContract setter does not
 			// run UpdateLookups here. That would rebuild the phase, lot and bundle lists a second
@@ -363,24 +363,24 @@ namespace lansavik.WorkshopAssistant.ViewModels
 			// skipped, the change notification has to be raised by hand.
 			m_cFilterSelectedContract  = cContractExisting  ?? Contract.All;     NotifyPropertyChanged(nameof(FilterSelectedContract));
 			FilterSelectedProcess      = pProcess           ?? Process.All;
-			FilterSelectedItemLocation = strLocation        ?? ItemLocation.All;
-			FilterSelectedPhase        = lstPhaseExisting   ?? Phase.All;
-			FilterSelectedLot          = strLotExisting     ?? Lot.All;
-			FilterSelectedBundle       = strBundleExisting  ?? Bundle.All;
+			FilterSelectedItemLocation = ilLocation         ?? ItemLocation.All;
+			FilterSelectedPhase        = pPhaseExisting     ?? Phase.All;
+			FilterSelectedLot          = lLotExisting       ?? Lot.All;
+			FilterSelectedBundle       = bBundleExisting    ?? Bundle.All;
 		}
 
 		void UpdateLookups()
 		{
 			var lstPhases     = new ObservableCollection<Phase>();
-			var lststrLots    = new ObservableCollection<Lot>();
-			var lststrBundles = new ObservableCollection<Bundle>();
+			var lstLots       = new ObservableCollection<Lot>();
+			var lstBundles    = new ObservableCollection<Bundle>();
 
 			// Selections of zero or less are the "All" entries, so they are treated as nothing
 			// chosen.
 			var cContract = FilterSelectedContract.ID > 0 ? FilterSelectedContract : null;
 			var pPhase    = FilterSelectedPhase   .ID > 0 ? FilterSelectedPhase    : null;
-			var strLot    = FilterSelectedLot     .ID > 0 ? FilterSelectedLot      : null;
-			var strBundle = FilterSelectedBundle  .ID > 0 ? FilterSelectedBundle   : null;
+			var lLot      = FilterSelectedLot     .ID > 0 ? FilterSelectedLot      : null;
+			var bBundle   = FilterSelectedBundle  .ID > 0 ? FilterSelectedBundle   : null;
 
 			if (cContract != null)
 			{
@@ -395,40 +395,40 @@ namespace lansavik.WorkshopAssistant.ViewModels
 				pPhase = pPhase != null ? Phase.GetFromList(pPhase.ID, lstPhases) : (DeliveriesSearchParamsStore.PhaseID != null ? Phase.GetFromList(DeliveriesSearchParamsStore.PhaseID.Value, lstPhases) : null);
 
 
-				lststrLots.Add(Lot.All);
+				lstLots.Add(Lot.All);
 				foreach (var lot in Database.Database.Lots)
 					if (lot.ContractID == cContract.ID)
-						lststrLots.Add(lot);
+						lstLots.Add(lot);
 
-				strLot = strLot != null ? Lot.GetFromList(strLot.ID, lststrLots) : (DeliveriesSearchParamsStore.LotID != null ? Lot.GetFromList(DeliveriesSearchParamsStore.LotID.Value, lststrLots) : null);
+				lLot = lLot != null ? Lot.GetFromList(lLot.ID, lstLots) : (DeliveriesSearchParamsStore.LotID != null ? Lot.GetFromList(DeliveriesSearchParamsStore.LotID.Value, lstLots) : null);
 
 
-				lststrBundles.Add(Bundle.All);
-				foreach (var lot in Database.Database.Bundles)
-					if (lot.ContractID == cContract.ID)
-						lststrBundles.Add(lot);
+				lstBundles.Add(Bundle.All);
+				foreach (var bundle in Database.Database.Bundles)
+					if (bundle.ContractID == cContract.ID)
+						lstBundles.Add(bundle);
 
-				strBundle = strBundle != null ? Bundle.GetFromList(strBundle.ID, lststrBundles) : (DeliveriesSearchParamsStore.BundleID != null ? Bundle.GetFromList(DeliveriesSearchParamsStore.BundleID.Value, lststrBundles) : null);
+				bBundle = bBundle != null ? Bundle.GetFromList(bBundle.ID, lstBundles) : (DeliveriesSearchParamsStore.BundleID != null ? Bundle.GetFromList(DeliveriesSearchParamsStore.BundleID.Value, lstBundles) : null);
 			}
 			else
 			{
 				lstPhases.Add(Phase.All);
 				pPhase = null;
 
-				lststrLots.Add(Lot.All);
-				strLot = null;
+				lstLots.Add(Lot.All);
+				lLot = null;
 				
-				lststrBundles.Add(Bundle.All);
-				strBundle = null;
+				lstBundles.Add(Bundle.All);
+				bBundle = null;
 			}
 
 			Phases  = lstPhases;
-			Lots    = lststrLots;
-			Bundles = lststrBundles;
+			Lots    = lstLots;
+			Bundles = lstBundles;
 
 			FilterSelectedPhase  = pPhase    ?? Phase.All;
-			FilterSelectedLot    = strLot    ?? Lot.All;
-			FilterSelectedBundle = strBundle ?? Bundle.All;
+			FilterSelectedLot    = lLot    ?? Lot.All;
+			FilterSelectedBundle = bBundle ?? Bundle.All;
 		}
 	}
 }
