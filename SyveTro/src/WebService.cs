@@ -788,8 +788,7 @@ namespace SyveTro
         /// </summary>
         public async Task SaveDelivery(Delivery dDelivery)
         {
-            Delivery diSavedDelivery = await ProcessPostAsync<Delivery>("api/deliveries", dDelivery);
-            dDelivery.UpdateFrom(diSavedDelivery);
+            dDelivery.UpdateFrom(await ProcessPostAsync<Delivery>("api/deliveries", dDelivery));
         }
 
         public async Task DeleteDelivery(Guid gDeliveryID)
@@ -878,8 +877,7 @@ namespace SyveTro
         /// </summary>
         public async Task SaveLoading(Loading lLoading)
         {
-            Loading hlSavedLoading = await ProcessPostAsync<Loading>("api/loadings", lLoading);
-            lLoading.UpdateFrom(hlSavedLoading);
+            lLoading.UpdateFrom(await ProcessPostAsync<Loading>("api/loadings", lLoading));
         }
 
         public async Task DeleteLoading(Guid gID)

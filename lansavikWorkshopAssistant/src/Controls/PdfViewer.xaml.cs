@@ -125,10 +125,7 @@ namespace lansavik.WorkshopAssistant.Controls
                     outBytes = ms.ToArray();
                 }
             }
-            string strJson = System.Text.Encoding.UTF8.GetString(outBytes);
-
-
-            return strJson;
+            return System.Text.Encoding.UTF8.GetString(outBytes);
         }
 
 

@@ -1,3 +1,4 @@
+using lansavik.WorkshopAssistant.Converters;
 using Xamarin.Forms;
 
 namespace lansavik.WorkshopAssistant.Controls
@@ -16,9 +17,9 @@ namespace lansavik.WorkshopAssistant.Controls
         {
             switch (Settings.JobAssistant_ColumnDisplayMode)
             {
-                case 0: return Mode0;
-                case 1: return Mode1;
-                case 2: return Mode2;
+                case ColumnDisplayModeEnum.MEMBER: return Mode0;
+                case ColumnDisplayModeEnum.ASSEMBLY: return Mode1;
+                case ColumnDisplayModeEnum.PHASE: return Mode2;
              
                 // Any unknown setting value falls back to the Mode0 layout.
                 default: return Mode0;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using lansavik.WorkshopAssistant.Converters;
 
 namespace lansavik.WorkshopAssistant.Extensions
 {
@@ -74,11 +75,11 @@ namespace lansavik.WorkshopAssistant.Extensions
         {
             switch (Settings.JobAssistant_ColumnDisplayMode)
             {
-                case 0:
+                case ColumnDisplayModeEnum.MEMBER:
                     return Mode0;
-                case 1:
+                case ColumnDisplayModeEnum.ASSEMBLY:
                     return Mode1;
-                case 2:
+                case ColumnDisplayModeEnum.PHASE:
                     return Mode2;
                 default:
                     return Mode0;

@@ -154,7 +154,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.Loading
 
             // "All" is always the first entry, so the picker shows it before the employees, who
             // are sorted by name.
-            list.Add((Employee)Employee.All);
+            list.Add(Employee.All);
 
             foreach(Employee e in Database.Database.Employees.Cast<Employee>().OrderBy(e => e.Name))
             {
@@ -168,7 +168,7 @@ namespace lansavik.WorkshopAssistant.ViewModels.Loading
         {
             var list = new List<Trailer>();
 
-            list.Add((Trailer)Trailer.All);
+            list.Add(Trailer.All);
 
             foreach (Trailer t in Database.Database.Trailers.Cast<Trailer>().OrderBy(t => t.Name))
             {
