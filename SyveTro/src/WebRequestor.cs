@@ -123,11 +123,11 @@ namespace SyveTro
                 // Null skips opening the request stream, so the request goes out with no body.
                 if (strContent != null)
                 {
-                    using (Stream strrequestStream = hwrkrequest.GetRequestStream())
+                    using (Stream stmRequest = hwrkrequest.GetRequestStream())
                     {
                         // UTF8Encoding(false) makes StreamWriter write the text without a UTF-8
                         // byte order mark.
-                        using (StreamWriter strwr = new StreamWriter(strrequestStream, new UTF8Encoding(false)))
+                        using (StreamWriter strwr = new StreamWriter(stmRequest, new UTF8Encoding(false)))
                         {
                             // Disposing the writer and then the stream flushes and closes the
                             // body. This has to finish before GetResponse, or the request is not
@@ -167,9 +167,9 @@ namespace SyveTro
 
                 if (abytContent != null)
                 {
-                    using (Stream sterequestStream = hwrkrequest.GetRequestStream())
+                    using (Stream stmRequest = hwrkrequest.GetRequestStream())
                     {
-                        sterequestStream.Write(abytContent, 0, abytContent.Length);
+                        stmRequest.Write(abytContent, 0, abytContent.Length);
                     }
                 }
 
@@ -203,9 +203,9 @@ namespace SyveTro
 
                 if (strContent != null)
                 {
-                    using (Stream strrequestStream = hwrkrequest.GetRequestStream())
+                    using (Stream stmRequest = hwrkrequest.GetRequestStream())
                     {
-                        using (StreamWriter strwr = new StreamWriter(strrequestStream, new UTF8Encoding(false)))
+                        using (StreamWriter strwr = new StreamWriter(stmRequest, new UTF8Encoding(false)))
                         {
                             strwr.Write(strContent);
                         }
@@ -241,9 +241,9 @@ namespace SyveTro
 
                 if (abytContent != null)
                 {
-                    using (Stream sterequestStream = hwrkrequest.GetRequestStream())
+                    using (Stream stmRequest = hwrkrequest.GetRequestStream())
                     {
-                        sterequestStream.Write(abytContent, 0, abytContent.Length);
+                        stmRequest.Write(abytContent, 0, abytContent.Length);
                     }
                 }
 
@@ -276,9 +276,9 @@ namespace SyveTro
 
                 if (strContent != null)
                 {
-                    using (Stream strrequestStream = hwrkrequest.GetRequestStream())
+                    using (Stream stmRequest = hwrkrequest.GetRequestStream())
                     {
-                        using (StreamWriter strwr = new StreamWriter(strrequestStream, new UTF8Encoding(false)))
+                        using (StreamWriter strwr = new StreamWriter(stmRequest, new UTF8Encoding(false)))
                         {
                             strwr.Write(strContent);
                         }
@@ -314,9 +314,9 @@ namespace SyveTro
 
                 if (abytContent != null)
                 {
-                    using (Stream sterequestStream = hwrkrequest.GetRequestStream())
+                    using (Stream stmRequest = hwrkrequest.GetRequestStream())
                     {
-                        sterequestStream.Write(abytContent, 0, abytContent.Length);
+                        stmRequest.Write(abytContent, 0, abytContent.Length);
                     }
                 }
 
@@ -350,9 +350,9 @@ namespace SyveTro
 
                 if (strContent != null)
                 {
-                    using (Stream strrequestStream = hwrkrequest.GetRequestStream())
+                    using (Stream stmRequest = hwrkrequest.GetRequestStream())
                     {
-                        using (StreamWriter strwr = new StreamWriter(strrequestStream, new UTF8Encoding(false)))
+                        using (StreamWriter strwr = new StreamWriter(stmRequest, new UTF8Encoding(false)))
                         {
                             strwr.Write(strContent);
                         }
@@ -388,9 +388,9 @@ namespace SyveTro
 
                 if (abytContent != null)
                 {
-                    using (Stream sterequestStream = hwrkrequest.GetRequestStream())
+                    using (Stream stmRequest = hwrkrequest.GetRequestStream())
                     {
-                        sterequestStream.Write(abytContent, 0, abytContent.Length);
+                        stmRequest.Write(abytContent, 0, abytContent.Length);
                     }
                 }
 

@@ -122,9 +122,9 @@ namespace lansavik.WorkshopAssistant.Database
 
         private void Item_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (sender is T branch)
+            if (sender is T tRow)
             {
-                RowPropertyChanged?.Invoke(this, new RowPropertyChangedEventArgs<T>(branch,e.PropertyName));
+                RowPropertyChanged?.Invoke(this, new RowPropertyChangedEventArgs<T>(tRow,e.PropertyName));
             }
         }
     }

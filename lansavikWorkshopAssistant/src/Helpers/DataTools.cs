@@ -28,11 +28,11 @@ namespace lansavik.WorkshopAssistant.Helpers
                     listFilter.Add(s.Trim().ToUpper());
                 }
 
-            foreach (Employee p in tEmployees)
+            foreach (Employee eEmployee in tEmployees)
             {
                 // A null employee code throws here when a filter is set.
-                if ((listFilter.Count == 0) || (listFilter.Contains(p.Code.ToUpper())))
-                    ocFiltered.Add(p);
+                if ((listFilter.Count == 0) || (listFilter.Contains(eEmployee.Code.ToUpper())))
+                    ocFiltered.Add(eEmployee);
             }
 
             return ocFiltered;

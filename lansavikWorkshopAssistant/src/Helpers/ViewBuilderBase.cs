@@ -38,9 +38,9 @@ namespace lansavik.WorkshopAssistant.Helpers
 
             var bvSeparator = new BoxView() { HorizontalOptions = LayoutOptions.FillAndExpand };
 
-            if (Application.Current.Resources.TryGetValue("ListSeparatorStyle", out object strStyle))
+            if (Application.Current.Resources.TryGetValue("ListSeparatorStyle", out object objStyle))
             {
-                bvSeparator.Style = (Style)strStyle;
+                bvSeparator.Style = (Style)objStyle;
             }
 
             // The separator spans all columns in the footer row added by BuildGrid.
@@ -64,11 +64,11 @@ namespace lansavik.WorkshopAssistant.Helpers
 
                 gdItem = ViewBuilderBase.BuildGrid(afGrid.GetLength(0), afGrid.GetLength(1), blnHeaderRow: false, blnFooterRow: true, blnIsVisible: true);
 
-                Application.Current.Resources.TryGetValue("JA_ListJobSelected", out object strSelected);
-                Application.Current.Resources.TryGetValue("JA_ListJobNormal", out object strNormal);
+                Application.Current.Resources.TryGetValue("JA_ListJobSelected", out object objSelected);
+                Application.Current.Resources.TryGetValue("JA_ListJobNormal", out object objNormal);
 
                 // A missing resource leaves that style null.
-                vcSelected = new BooleanValueConverter<Style>() { TrueValue = (Style)strSelected, FalseValue = (Style)strNormal };
+                vcSelected = new BooleanValueConverter<Style>() { TrueValue = (Style)objSelected, FalseValue = (Style)objNormal };
 
                 gdItem.SetBinding(VisualElement.StyleProperty, new Binding("Selected", BindingMode.Default, converter: vcSelected));
 
@@ -87,9 +87,9 @@ namespace lansavik.WorkshopAssistant.Helpers
 
                 var bvSeparator = new BoxView() { HorizontalOptions = LayoutOptions.FillAndExpand };
 
-                if (Application.Current.Resources.TryGetValue("ListSeparatorStyle", out object strStyle))
+                if (Application.Current.Resources.TryGetValue("ListSeparatorStyle", out object objStyle))
                 {
-                    bvSeparator.Style = (Style)strStyle;
+                    bvSeparator.Style = (Style)objStyle;
                 }
 
                 gdItem.Children.Add(bvSeparator, 0, afGrid.GetLength(0), afGrid.GetLength(1), afGrid.GetLength(1) + 1);
@@ -244,9 +244,9 @@ namespace lansavik.WorkshopAssistant.Helpers
 
             lblText.SetBinding(Label.TextProperty, new Binding(strField));
 
-            if (Application.Current.Resources.TryGetValue(strStyleResource, out object strStyle))
+            if (Application.Current.Resources.TryGetValue(strStyleResource, out object objStyle))
             {
-                lblText.Style = (Style)strStyle;
+                lblText.Style = (Style)objStyle;
             }
 
             return lblText;
@@ -258,9 +258,9 @@ namespace lansavik.WorkshopAssistant.Helpers
 
             lblText.SetBinding(Label.TextProperty, new Binding(fField.FieldName) { Converter = fField.ValueConverter });
 
-            if (Application.Current.Resources.TryGetValue(strStyleResource, out object strStyle))
+            if (Application.Current.Resources.TryGetValue(strStyleResource, out object objStyle))
             {
-                lblText.Style = (Style)strStyle;
+                lblText.Style = (Style)objStyle;
             }
 
             return lblText;
@@ -272,9 +272,9 @@ namespace lansavik.WorkshopAssistant.Helpers
 
             lblText.SetBinding(Label.TextProperty, new Binding(strPrefix + fField.FieldName) { Converter = fField.ValueConverter });
 
-            if (Application.Current.Resources.TryGetValue(strStyleResource, out object strStyle))
+            if (Application.Current.Resources.TryGetValue(strStyleResource, out object objStyle))
             {
-                lblText.Style = (Style)strStyle;
+                lblText.Style = (Style)objStyle;
             }
 
             return lblText;
@@ -284,9 +284,9 @@ namespace lansavik.WorkshopAssistant.Helpers
         {
             Label lblText = new Label() { Text = strText, LineBreakMode = LineBreakMode.TailTruncation };
 
-            if (strStyleResource != null && Application.Current.Resources.TryGetValue(strStyleResource, out object strStyle))
+            if (strStyleResource != null && Application.Current.Resources.TryGetValue(strStyleResource, out object objStyle))
             {
-                lblText.Style = (Style)strStyle;
+                lblText.Style = (Style)objStyle;
             }
 
             return lblText;
@@ -296,9 +296,9 @@ namespace lansavik.WorkshopAssistant.Helpers
         {
             Label lblText = new Label() { Text = fField.DisplayName };
 
-            if (Application.Current.Resources.TryGetValue("D_ListViewHeaderLabel", out object strStyle))
+            if (Application.Current.Resources.TryGetValue("D_ListViewHeaderLabel", out object objStyle))
             {
-                lblText.Style = (Style)strStyle;
+                lblText.Style = (Style)objStyle;
             }
 
             return lblText;

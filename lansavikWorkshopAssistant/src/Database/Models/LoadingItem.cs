@@ -445,14 +445,12 @@ namespace lansavik.WorkshopAssistant.Database.Models
 
         public static List<SyveTro.Models.LoadingItem> ToWebService(IEnumerable<LoadingItem> ieItems)
         {
-            List<SyveTro.Models.LoadingItem> rnReturn;
-
-            rnReturn = new List<SyveTro.Models.LoadingItem>();
+            List<SyveTro.Models.LoadingItem> lwliReturn = new List<SyveTro.Models.LoadingItem>();
 
             foreach (LoadingItem liItem in ieItems)
-                rnReturn.Add(liItem.ToWebService());
+                lwliReturn.Add(liItem.ToWebService());
 
-            return rnReturn;
+            return lwliReturn;
         }
 
         /// <summary>
