@@ -513,17 +513,10 @@ namespace lansavik.WorkshopAssistant.Controls
                     break;
                 case NotifyCollectionChangedAction.Move:
                     // A move removes the old entries without dropping their selections, then
-                    // reinserts them. AddItems creates fresh wrappers, so the reinserted wrappers
-                    // take their Selected flag from SelectedItems again.
+                    // reinserts them. AddItems creates fresh wrappers, which take their Selected
+                    // flag from SelectedItems again.
                     RemoveItems(e.OldItems, e.OldStartingIndex, false);
                     AddItems(e.NewItems, e.NewStartingIndex);
-                    foreach (SelectableItem<T> siSelectable in m_ocProxyItems)
-                    {
-                        if (m_ocSelectedItems != null && m_ocSelectedItems.Any(s => ReferenceEquals(s, siSelectable.Item)))
-                        {
-                            siSelectable.Selected = true;
-                        }
-                    }
                     break;
                 case NotifyCollectionChangedAction.Reset:
                     // A reset of the source clears every selection as well as all wrappers.
@@ -671,7 +664,7 @@ namespace lansavik.WorkshopAssistant.Controls
 
                 if (siSelectable == null)
                 {
-                    siSelectable = new SelectableItem<T>(item);
+                    siSelectable = new SelectableItem<T>(item) { Selected = IsSelected(item) };
                     if (intStartIndex >= 0)
                     {
                         m_ocProxyItems.Insert(intStartIndex, siSelectable);
@@ -685,6 +678,11 @@ namespace lansavik.WorkshopAssistant.Controls
                     }
                 }
             }
+        }
+
+        private bool IsSelected(T item)
+        {
+            return m_ocSelectedItems != null && m_ocSelectedItems.Any(s => ReferenceEquals(s, item));
         }
 
         private void UpdateSelectionState()
@@ -728,7 +726,7 @@ namespace lansavik.WorkshopAssistant.Controls
             {
                 foreach (T item in ocItemsSource)
                 {
-                    m_ocProxyItems.Add(new SelectableItem<T>(item) { Selected = m_ocSelectedItems != null && m_ocSelectedItems.Any(s => ReferenceEquals(s, item)) });
+                    m_ocProxyItems.Add(new SelectableItem<T>(item) { Selected = IsSelected(item) });
                 }
 
                 m_ocItemsSource = ocItemsSource;
@@ -749,7 +747,7 @@ namespace lansavik.WorkshopAssistant.Controls
                 m_ocSelectedItems.CollectionChanged -= m_ocSelectedItems_CollectionChanged;
             }
             m_ocSelectedItems = ocSelectedItems;
-            foreach (SelectableItem<T> siSelectable in m_ocProxyItems) { siSelectable.Selected = m_ocSelectedItems.Any(s => ReferenceEquals(s, siSelectable.Item)); }
+            foreach (SelectableItem<T> siSelectable in m_ocProxyItems) { siSelectable.Selected = IsSelected(siSelectable.Item); }
 
             if (m_ocSelectedItems != null)
             {
