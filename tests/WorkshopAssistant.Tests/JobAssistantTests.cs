@@ -82,6 +82,16 @@ namespace lansavik.WorkshopAssistant.Tests
             lock (St.Sync) return list(St).Where(j => j.ProductionWorkOrderProcessID == intStep).Sum(j => j.Quantity);
         }
 
+        /// <summary>What the server has left of W201's two Welding jobs, 1B1 (5003) and 1B2 (5012).</summary>
+        static (int, int) WeldingLeftOnW201()
+        {
+            lock (St.Sync)
+            {
+                var lstJobs = St.JobsFromWorkOrderBarcode("W201", new[] { 3 }).Jobs;
+                return (lstJobs.Single(j => j.ProductionWorkOrderProcessID == 5003).Quantity, lstJobs.Single(j => j.ProductionWorkOrderProcessID == 5012).Quantity);
+            }
+        }
+
         static int Complete(int intStep)
         {
             lock (St.Sync) return St.Seed.Items.SelectMany(i => i.Route).First(r => r.ID == intStep).QuantityComplete;
@@ -256,12 +266,7 @@ namespace lansavik.WorkshopAssistant.Tests
             // W201 has two Welding jobs, 1B1 (5003) then 1B2 (5012). With 1B2 chosen and one unit of 1B1 put back, a
             // scan for one unit takes that unit of 1B1 and leaves 1B2 as it was chosen. Nothing is started, so the
             // units stay available for J8's case.
-            int intAvailable1B1, intAvailable1B2;
-            lock (St.Sync)
-            {
-                var lstJobs = St.JobsFromWorkOrderBarcode("W201", new[] { 3 }).Jobs;
-                (intAvailable1B1, intAvailable1B2) = (lstJobs.Single(j => j.ProductionWorkOrderProcessID == 5003).Quantity, lstJobs.Single(j => j.ProductionWorkOrderProcessID == 5012).Quantity);
-            }
+            var (intAvailable1B1, intAvailable1B2) = WeldingLeftOnW201();
             WithConfig(c => c.EnableShiftOperations = false, () =>
             {
                 var emp = Phone.Main.Invoke(() => WorkshopAssistant.Database.Database.Employees.ToList().First(e => e.ID == 2));
@@ -521,12 +526,7 @@ namespace lansavik.WorkshopAssistant.Tests
         public void J8_AScannedQuantityUsedUpByOneJobAssignsNothingMoreOfAnotherAlreadyChosen()
         {
             // as in J4: W201's Welding jobs 1B1 (5003) then 1B2 (5012), with 1B2 chosen and one unit of 1B1 put back
-            int intAvailable1B1, intAvailable1B2;
-            lock (St.Sync)
-            {
-                var lstJobs = St.JobsFromWorkOrderBarcode("W201", new[] { 3 }).Jobs;
-                (intAvailable1B1, intAvailable1B2) = (lstJobs.Single(j => j.ProductionWorkOrderProcessID == 5003).Quantity, lstJobs.Single(j => j.ProductionWorkOrderProcessID == 5012).Quantity);
-            }
+            var (intAvailable1B1, intAvailable1B2) = WeldingLeftOnW201();
             int intBefore1B1 = Held(st => st.AssignedJobs(3), 5003), intBefore1B2 = Held(st => st.AssignedJobs(3), 5012);
             Screen s = OpenList();
             Actions(s, "Sam Supervisor");
