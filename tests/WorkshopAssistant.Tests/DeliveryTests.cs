@@ -128,6 +128,18 @@ namespace lansavik.WorkshopAssistant.Tests
             s.Execute($"type {s.Find("Search Delivery Names", "search")} {strTag}");
             Assert.True(s.WaitFor(strTag + " renamed"), "the server's change did not reach the list");
             Assert.Equal(strTag + " renamed", Phone.Main.Invoke(() => Database.Database.Load<Database.Models.Delivery>().Single(d => d.ID == gOne).Name));
+
+            // a rename that the sync brings moves the last note shown to its place in the open list
+            OnServer(st =>
+            {
+                WDelivery d = st.Deliveries(false).Single(x => x.ID == gTwo);
+                d.Name = strTag + " also two";
+                return st.SaveDelivery(d);
+            });
+            SyncManager.TriggerSync(SyncManager.SyncComponents.Deliveries);
+            Assert.True(s.WaitFor(strTag + " also two"), "the server's second change did not reach the list");
+            strScreen = s.Render();
+            Assert.True(strScreen.IndexOf(strTag + " also two") < strScreen.IndexOf(strTag + " renamed"), "the renamed note kept its old place in the list");
         }
 
         [Fact]

@@ -206,12 +206,13 @@ namespace lansavik.WorkshopAssistant.Helpers
                         int intNeededIndex;
                         
                         intCurrentIndex = IndexOf(drRow);
+                        if (intCurrentIndex < 0) break;
+
+                        // The row is taken out before its place is found, so the search never
+                        // compares it with itself and the list it searches stays sorted.
+                        RemoveItem(intCurrentIndex);
                         intNeededIndex = FindInsertPosition(drRow);
-                        
-                        // Removing the row first shifts later positions down by one, so the target
-                        // index drops by one when moving forward.
-                        if (intCurrentIndex >= 0 && intCurrentIndex < intNeededIndex) { RemoveItem(intCurrentIndex); InsertItem(intNeededIndex - 1, drRow); }
-                        if (intCurrentIndex > intNeededIndex) { RemoveItem(intCurrentIndex); InsertItem(intNeededIndex, drRow); }
+                        InsertItem(intNeededIndex, drRow);
                         break;
 
                     default:
