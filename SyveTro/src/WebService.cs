@@ -677,9 +677,9 @@ namespace SyveTro
             return await ProcessGetAsync<List<EmployeeHourlyRate>>("api/lookups/employeerates", apParams.ToArray());
         }
 
-        public async Task<Lot> LookupEmployeeRate(int intRateID)
+        public async Task<EmployeeHourlyRate> LookupEmployeeRate(int intRateID)
         {
-            return await ProcessGetAsync<Lot>("api/lookups/employeerates/" + intRateID.ToString());
+            return await ProcessGetAsync<EmployeeHourlyRate>("api/lookups/employeerates/" + intRateID.ToString());
         }
 
         public async Task<List<ProductionPhotosHeading>> LookupProductionPhotosHeadings()
