@@ -339,7 +339,7 @@ namespace lansavik.WorkshopAssistant.Controls
     /// <summary>
     /// Shows ItemsSource through a list of SelectableItem wrappers. Tapping an item adds it to or
     /// removes it from SelectedItems, and that collection's change events set each wrapper's
-    /// Selected flag. SelectedItems must be bound before the first tap or any ItemsSource reset.
+    /// Selected flag. While SelectedItems is not bound, a tap selects nothing.
     /// </summary>
     public class MultiSelectGenericListView<T> : Xamarin.Forms.ContentView
     {
@@ -478,7 +478,7 @@ namespace lansavik.WorkshopAssistant.Controls
         private void lvItems_ItemTapped(object sender, Xamarin.Forms.ItemTappedEventArgs e)
         {
             SelectableItem<T> siSelectable = e.Item as SelectableItem<T>;
-            if (siSelectable != null)
+            if (siSelectable != null && m_ocSelectedItems != null)
             {
                 if (siSelectable.Selected)
                 {

@@ -92,7 +92,7 @@ namespace lansavik.WorkshopAssistant.Controls
 		private void lvEmployees_ItemTapped (object sender, ItemTappedEventArgs e)
 		{
 			var wrpItem = e.Item as SelectableItem<Employee>;
-			if (wrpItem != null)
+			if (wrpItem != null && m_ocSelectedItems != null)
 			{
 				// Only the bound selection collection is changed here; the proxy's Selected flag
 				// follows through m_ocSelectedItems_CollectionChanged, which keeps one source of
@@ -349,8 +349,7 @@ namespace lansavik.WorkshopAssistant.Controls
 			if (m_ocSelectedItems != null)
 			{ m_ocSelectedItems.CollectionChanged -= new NotifyCollectionChangedEventHandler (m_ocSelectedItems_CollectionChanged); }
 
-			// Setting null leaves the control detached; tapping a row while no selection
-			// collection is bound will throw.
+			// Setting null leaves the control detached; tapping a row then selects nothing.
 			m_ocSelectedItems = ocSelectedItems;
 			foreach (SelectableItem<Employee> wrpItem in m_ocProxyItems) { wrpItem.Selected = IsEmployeeSelected (wrpItem.Item); }
 
